@@ -107,9 +107,8 @@ namespace com.TORDATRA.BrireRen
                 {
                     Console.WriteLine("[starting in encrypting passwords in settings mode]");
                     // Passwords written here can only be read back with the same passphrase and
-                    // vector, so these two values must match the ones used when the settings are
-                    // loaded.
-                    RijndaelEnhanced rijndael = new RijndaelEnhanced("PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_IV16");
+                    // vector, so these two values are the ones Settings uses to load them.
+                    RijndaelEnhanced rijndael = new RijndaelEnhanced("ENCRYPTION_PASSPHRASE_PLACEHOLDER", "SALT_PLACEHOLDER");
                     string sFile = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\configuration\\settings.xml";
                     if (File.Exists(sFile))
                     {

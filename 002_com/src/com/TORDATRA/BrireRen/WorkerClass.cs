@@ -1063,7 +1063,9 @@ namespace com.TORDATRA.BrireRen
                     }
                     LogLn("Timeout interval is {0} milliseconds", TimeoutInterval);
 
-                    while (true)
+                    // The loop ends once it has handled terminate or restart.
+                    ThreadCommand cmdEvent = ThreadCommand.Timeout;
+                    while (cmdEvent == ThreadCommand.Timeout)
                     {
                         if (bRequestCanceled)
                         {
@@ -1073,7 +1075,7 @@ namespace com.TORDATRA.BrireRen
                             bRequestCanceled = false;
                             LogLn("####### Settings reinitialized #######");
                         }
-                        ThreadCommand cmdEvent = (ThreadCommand) WaitHandle.WaitAny(m_Events, TimeoutInterval, true);
+                        cmdEvent = (ThreadCommand) WaitHandle.WaitAny(m_Events, TimeoutInterval, true);
                         switch (cmdEvent)
                         {
                             case ThreadCommand.Timeout:

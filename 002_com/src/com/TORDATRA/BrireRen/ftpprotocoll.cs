@@ -6,6 +6,7 @@ using System.Threading;
 using System.IO;
 
 using com.TORDATRA.BrireRen;
+using zlib;
 
 namespace com.TORDATRA.BrireRen
 {
@@ -340,6 +341,24 @@ namespace com.TORDATRA.BrireRen
                     bRes = m_CurrentEvent.WaitOne(g_iTimeout, false);
                     m_FTPC.Command("NOOP",200); // FTP noop command to keep connection open
                 }
+                // A compressed file arrives as its zlib stream under the server name and is
+                // inflated into the local name.
+                string sCompressed = Path.Combine(m_FTPC.LocalFolder, file.ServerName);
+                if (file.Compress && File.Exists(sCompressed))
+                {
+                    try
+                    {
+                        using (FileStream input = File.OpenRead(sCompressed))
+                        using (ZOutputStream unzip = new ZOutputStream(File.Create(file.LocalName)))
+                            WorkerClass.CopyStream(input, unzip);
+                    }
+                    catch (Exception ex)
+                    {
+                        LastError = ex.Message;
+                        File.Delete(file.LocalName);
+                    }
+                    File.Delete(sCompressed);
+                }
                 bRes = false;
 
                 // Success also needs a name and size match in m_sFiles, which holds whatever the
@@ -395,10 +414,25 @@ namespace com.TORDATRA.BrireRen
             LastError = String.Empty;
 
             m_CurrentEvent.Reset();
+            // The component sends files as they are: a compressed one goes as its zlib copy,
+            // written to the temp folder under its server name.
+            string sLocalFolder = m_FTPC.LocalFolder;
+            if (file.Compress)
+            {
+                m_FTPC.LocalFolder = Path.GetTempPath();
+                using (FileStream input = File.OpenRead(file.LocalName))
+                using (ZOutputStream zip = new ZOutputStream(File.Create(Path.Combine(m_FTPC.LocalFolder, file.ServerName)), zlibConst.Z_BEST_COMPRESSION))
+                    WorkerClass.CopyStream(input, zip);
+            }
             // Convert.ToInt32 throws OverflowException for sizes beyond the Int32 range.
             m_FTPC.FileUpload(file.ServerName, Convert.ToInt32(file.Size));
             // There is no timeout here, so this returns only once the component signals.
             bool bRes = m_CurrentEvent.WaitOne();
+            if (file.Compress)
+            {
+                File.Delete(Path.Combine(m_FTPC.LocalFolder, file.ServerName));
+                m_FTPC.LocalFolder = sLocalFolder;
+            }
 
             m_bIsInProgress = false;
             return bRes;

@@ -1,0 +1,68 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace Tests
+{
+    /// <summary>
+    /// vsftpd (Debian) on a free loopback port, started once for the test run, with a local user
+    /// brireren/brireren; files pass byte for byte although BrireRen sends TYPE A.
+    /// </summary>
+    static class FtpServer
+    {
+        public const string User = "brireren";
+        public const string Password = "brireren";
+        public static readonly string Root = TestUtil.NewFolder();
+        public static readonly int Port = Start();
+
+        /// <summary>A new empty folder on the server, writable by the FTP user; its URL ends with '/'.</summary>
+        public static string NewFolder(out string url)
+        {
+            string name = Guid.NewGuid().ToString("N");
+            string folder = Path.Combine(Root, name);
+            Directory.CreateDirectory(folder);
+            Sh("chmod 777 " + folder);
+            url = string.Format("ftp://localhost:{0}/{1}/", Port, name);
+            return folder;
+        }
+
+        public static void Sh(string command)
+        {
+            using (Process p = Process.Start(new ProcessStartInfo("/bin/sh", "-c \"" + command + "\"") { UseShellExecute = false }))
+                p.WaitForExit();
+        }
+
+        static int Start()
+        {
+            Sh("id " + User + " >/dev/null 2>&1 || useradd -M -d /tmp -s /bin/sh " + User + "; echo " + User + ":" + Password + " | chpasswd; mkdir -p /var/run/vsftpd/empty");
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string conf = Path.Combine(TestUtil.NewFolder(), "vsftpd.conf");
+            File.WriteAllText(conf, string.Join("\n", new[] {
+                "listen=YES", "listen_address=127.0.0.1", "listen_port=" + port, "background=NO",
+                "anonymous_enable=NO", "local_enable=YES", "write_enable=YES", "local_umask=022",
+                "local_root=" + Root, "pam_service_name=vsftpd", "seccomp_sandbox=NO",
+                "secure_chroot_dir=/var/run/vsftpd/empty", "pasv_address=127.0.0.1", "xferlog_enable=NO", "" }));
+            Process server = Process.Start(new ProcessStartInfo("/usr/sbin/vsftpd", conf) { UseShellExecute = false });
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { server.Kill(); } catch (Exception) { } };
+            for (int i = 0; i < 50; i++)
+            {
+                try
+                {
+                    using (new TcpClient("127.0.0.1", port))
+                        return port;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+            throw new Exception("vsftpd did not start");
+        }
+    }
+}
