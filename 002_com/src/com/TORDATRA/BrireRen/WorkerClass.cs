@@ -1047,7 +1047,9 @@ namespace com.TORDATRA.BrireRen
 
                         if (settings.UseDirectorySizeCheck)
                         {
-                            filesPendingForDownload.Add(settings.ServerUri, new Dictionary<String, long>());
+                            // A worker started again in the same process (continue, restart)
+                            // starts with an empty list.
+                            filesPendingForDownload[settings.ServerUri] = new Dictionary<String, long>();
                         }
                     } while (settings.NextServer() == true);
                 }
@@ -1126,13 +1128,11 @@ namespace com.TORDATRA.BrireRen
                             case ThreadCommand.Terminate:
                                 LogLn("####### DoWork terminating #######");
                                 m_bDoTerminate = true;
-                                ResetLog();
                                 break;
 
                             case ThreadCommand.Restart:
                                 LogLn("####### DoWork restarting #######");
                                 m_bDoRestart = true;
-                                ResetLog();
                                 break;
                         }
                         if (m_bDoTerminate == false)
@@ -1159,6 +1159,8 @@ namespace com.TORDATRA.BrireRen
             }
 
             LogLn("####### DoWork exiting #######");
+            // The log is closed once the worker has written its last line.
+            ResetLog();
         } // DoWork
 
     } // class 
