@@ -161,10 +161,18 @@ namespace com.TORDATRA.BrireRen
 					// An empty name is the listed collection itself, so it is skipped.
 					if ((sServerName!=string.Empty))
 					{
-						ServerFileInfo fileInfo = ServerFileInfo.CreateFromServer( sServerName, m_Settings.Directory.FullName);
 						// Entries whose local path resolves outside the settings directory (for
 						// example "../x") are dropped, so a listing can never point a download
-						// elsewhere.
+						// elsewhere; CreateFromServer rejects them.
+						ServerFileInfo fileInfo;
+						try
+						{
+							fileInfo = ServerFileInfo.CreateFromServer( sServerName, m_Settings.Directory.FullName);
+						}
+						catch (ArgumentException)
+						{
+							continue;
+						}
 						if ( ! IsInsideLocalDirectory( fileInfo.LocalName))
 						{
 							continue;
