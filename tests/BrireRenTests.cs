@@ -124,7 +124,7 @@ namespace Tests
             File.WriteAllBytes(Server("CASE1_upper.stl"), Bytes(2000, 5));
             string folder = Server("scans");
             Directory.CreateDirectory(folder);
-            FtpServer.Sh("chmod 777 " + folder);
+            TestUtil.Sh("chmod 777 " + folder);
             File.WriteAllBytes(Path.Combine(folder, "s1.stl"), Bytes(1000, 6));
             BrireRenRun.WriteSettings("ftp", url, local, "<servermode>true</servermode><usesizecheck>true</usesizecheck>");
 

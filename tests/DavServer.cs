@@ -22,7 +22,7 @@ namespace Tests
             string name = Guid.NewGuid().ToString("N");
             string folder = Path.Combine(Root, "dav", name);
             Directory.CreateDirectory(folder);
-            FtpServer.Sh("chmod 777 " + folder);
+            TestUtil.Sh("chmod 777 " + folder);
             url = string.Format("http://localhost:{0}/{1}/", Port, name);
             return folder;
         }
@@ -32,7 +32,7 @@ namespace Tests
             const string modules = "/usr/lib/apache2/modules/";
             foreach (string dir in new[] { "dav", "lock" })
                 Directory.CreateDirectory(Path.Combine(Root, dir));
-            FtpServer.Sh("chmod 777 " + Root + "/dav " + Root + "/lock; htpasswd -cb " + Root + "/htpasswd " + FtpServer.User + " " + FtpServer.Password + " 2>/dev/null");
+            TestUtil.Sh("chmod 777 " + Root + "/dav " + Root + "/lock; htpasswd -cb " + Root + "/htpasswd " + FtpServer.User + " " + FtpServer.Password + " 2>/dev/null");
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;

@@ -24,20 +24,14 @@ namespace Tests
             string name = Guid.NewGuid().ToString("N");
             string folder = Path.Combine(Root, name);
             Directory.CreateDirectory(folder);
-            Sh("chmod 777 " + folder);
+            TestUtil.Sh("chmod 777 " + folder);
             url = string.Format("ftp://localhost:{0}/{1}/", Port, name);
             return folder;
         }
 
-        public static void Sh(string command)
-        {
-            using (Process p = Process.Start(new ProcessStartInfo("/bin/sh", "-c \"" + command + "\"") { UseShellExecute = false }))
-                p.WaitForExit();
-        }
-
         static int Start()
         {
-            Sh("id " + User + " >/dev/null 2>&1 || useradd -M -d /tmp -s /bin/sh " + User + "; echo " + User + ":" + Password + " | chpasswd; mkdir -p /var/run/vsftpd/empty");
+            TestUtil.Sh("id " + User + " >/dev/null 2>&1 || useradd -M -d /tmp -s /bin/sh " + User + "; echo " + User + ":" + Password + " | chpasswd; mkdir -p /var/run/vsftpd/empty");
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 
 namespace Tests
@@ -10,6 +11,12 @@ namespace Tests
             string folder = Path.Combine(Path.GetTempPath(), "tordatra-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             return folder;
+        }
+
+        public static void Sh(string command)
+        {
+            using (Process p = Process.Start(new ProcessStartInfo("/bin/sh", "-c \"" + command + "\"") { UseShellExecute = false }))
+                p.WaitForExit();
         }
 
         /// <summary>Moves a machine-wide file aside for the test; Restore puts it back.</summary>

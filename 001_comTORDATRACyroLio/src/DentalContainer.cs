@@ -182,7 +182,7 @@ namespace com.TORDATRA.CyroLio
                     int stllength = Path.GetFileNameWithoutExtension((string)alSTL[i]).Length;
                     // Names under three characters and merge output files are dropped, so they
                     // neither take part in grouping nor shorten the minimum name length.
-                    if (stllength < 3 || Path.GetFileNameWithoutExtension((string)alSTL[i]).ToUpper().Contains("BEGOMERGE"))
+                    if (stllength < 3 || Path.GetFileNameWithoutExtension((string)alSTL[i]).ToUpper().Contains("TORDATRAMERGE"))
                         alSTL.RemoveAt(i--);
                     else if (stllength < iMinSTlLength)
                         iMinSTlLength = stllength;
@@ -626,7 +626,7 @@ namespace com.TORDATRA.CyroLio
 
                 ArrayList alSTL = new ArrayList();
                 for (int i = 0; i < files.Length; i++)
-                    if (!files[i].ToString().ToUpper().Contains("BEGOMERGE"))
+                    if (!files[i].ToString().ToUpper().Contains("TORDATRAMERGE"))
                         alSTL.Add(Path.GetFileNameWithoutExtension(files[i]));
 
                 bool bToothNumberInName = false;
@@ -1344,7 +1344,7 @@ namespace com.TORDATRA.CyroLio
         /// <summary>
         /// Assigns one STL or a merged group to the first model whose facet count is unknown or
         /// equal to the estimate, or whose DCM name matches the target, and which has no master STL
-        /// yet. If none fits, all models lose teeth, facets and material and the first empty model
+        /// and no sub STLs yet. If none fits, all models lose teeth, facets and material and the first empty model
         /// is used. If that also fails, a single dummy model replaces everything and the method
         /// returns false.
         /// </summary>
@@ -1361,7 +1361,7 @@ namespace com.TORDATRA.CyroLio
                 if (ModelElements.Count == 1 || actModelElement.NumFacets == 0 || actModelElement.NumFacets == iCountFacets ||
                     ((actModelElement.DCMFile != "" && actModelElement.DCMFile == Path.GetFileNameWithoutExtension(KompletteSTL))))
                 {
-                    if (actModelElement.NameMasterSTL == "")
+                    if (actModelElement.NameMasterSTL == "" && actModelElement.NameSubSTL.Length == 0)
                     {
                         if (KompletteSTL != null)
                             MofifyMasterSTL(actModelElement.GetModelID(), KompletteSTL);

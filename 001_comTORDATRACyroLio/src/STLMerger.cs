@@ -69,7 +69,7 @@ namespace com.TORDATRA.CyroLio
             {
                 //In den SubSTL können es schon mehr als 8 sein, also muss die Box dynamisch angepasst werden
                 //Die 8 ist jetzt nur eine Standardgröße für Fälle wo es keine SubSTLs gibt
-                int iSubFilesAnzahl = Program.DentContain.GetModelSubSTLs(strModelElementID).Length;
+                int iSubFilesAnzahl = Program.DentContainer.GetModelSubSTLs(strModelElementID).Length;
                 SourceFileBox = new TextBox[iSubFilesAnzahl];
                 AnzEingabeDateien.Capacity = iSubFilesAnzahl;
             }
