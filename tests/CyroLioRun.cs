@@ -10,7 +10,7 @@ namespace Tests
 {
     /// <summary>
     /// Runs CyroLio's Program.Main in this process. While it runs, a timer hands each open merge
-    /// window to the test and answers message boxes, recording their texts.
+    /// window and abutment dialog to the test and answers message boxes, recording their texts.
     /// </summary>
     static class CyroLioRun
     {
@@ -42,7 +42,7 @@ namespace Tests
         }
 
         /// <summary>Main with the arguments; onMerger gets each merge window once. Returns standard output.</summary>
-        public static string Main(string[] args, Action<STLMerger> onMerger)
+        public static string Main(string[] args, Action<STLMerger> onMerger, Action<SelectAbutment> onAbutment = null)
         {
             Messages.Clear();
             Program.CustomerGroup = Defines.CustomerGroup.General;
@@ -58,14 +58,17 @@ namespace Tests
                         Messages.Add(Field<string>(form, "msgbox_text"));
                         form.DialogResult = Answer;
                     }
-                    else if (form is STLMerger && seen.Add(form) && onMerger != null)
+                    else if ((form is STLMerger && onMerger != null || form is SelectAbutment && onAbutment != null) && seen.Add(form))
                     {
                         // Outside the tick, so that the timer still answers the boxes the window opens.
                         form.BeginInvoke(new Action(() =>
                         {
                             try
                             {
-                                onMerger((STLMerger)form);
+                                if (form is STLMerger)
+                                    onMerger((STLMerger)form);
+                                else
+                                    onAbutment((SelectAbutment)form);
                             }
                             catch (Exception ex)
                             {

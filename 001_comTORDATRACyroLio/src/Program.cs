@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
@@ -19,8 +20,8 @@ namespace com.TORDATRA.CyroLio
 
         /// <summary>
         /// CyroLio.exe [job file]: without a job the free merge window; with one, the job is read as
-        /// the configured FileOpenType says, each model that needs it is merged, and the models are
-        /// listed for the order form.
+        /// the configured FileOpenType says, the abutment kits of its teeth are chosen, each model
+        /// that needs it is merged, and the models are listed for the order form.
         /// </summary>
         [STAThread]
         static void Main(string[] args)
@@ -54,6 +55,34 @@ namespace com.TORDATRA.CyroLio
                     break;
             }
 
+            // The abutment kit a tooth names is looked up in the catalogue and shown for
+            // confirmation; kits by model and tooth position.
+            Dictionary<string, Defines.SelectedTORDATRAAbutmentKit> kits = new Dictionary<string, Defines.SelectedTORDATRAAbutmentKit>();
+            for (int i = 0; i < DentContainer.ModelElements.Count; i++)
+            {
+                ModelElement model = (ModelElement)DentContainer.ModelElements[i];
+                for (int j = 0; j < model.ToothElements.Count; j++)
+                {
+                    ToothElement tooth = (ToothElement)model.ToothElements[j];
+                    if (string.IsNullOrEmpty(tooth.AbutmentKitID))
+                        continue;
+                    string strType;
+                    SelectAbutment lookup = new SelectAbutment(tooth.AbutmentKitID, model.MaterialID, tooth.ToothNumber, out strType);
+                    Defines.SelectedTORDATRAAbutmentKit kit = lookup.newKit;
+                    lookup.Dispose();
+                    if (strType == "")
+                        continue;
+                    using (SelectAbutment dialog = new SelectAbutment(true, strType))
+                    {
+                        dialog.Text = tooth.ToothNumber;
+                        dialog.newKit = kit;
+                        if (dialog.ShowDialog() == DialogResult.OK)
+                            kit = dialog.newKit;
+                    }
+                    kits[i + "/" + j] = kit;
+                }
+            }
+
             // By index: a new master STL replaces the element in the list.
             for (int i = 0; i < DentContainer.ModelElements.Count; i++)
             {
@@ -65,10 +94,18 @@ namespace com.TORDATRA.CyroLio
                 DentContainer.MofifyMasterSTL(strModelElementID, MergerKompletteSTL);
             }
 
-            foreach (ModelElement model in DentContainer.ModelElements)
+            for (int i = 0; i < DentContainer.ModelElements.Count; i++)
             {
+                ModelElement model = (ModelElement)DentContainer.ModelElements[i];
+                Func<int, string> kitText = j =>
+                {
+                    Defines.SelectedTORDATRAAbutmentKit kit;
+                    if (!kits.TryGetValue(i + "/" + j, out kit))
+                        return "";
+                    return string.Format("[{0}, {1}, {2}, {3}]", kit.SystemName, kit.Durchmesser, kit.MaterialID, kit.Farbe);
+                };
                 Console.WriteLine("{0}\t{1}\t{2}\t{3}\t{4}", model.GetModelID(), model.MaterialID, model.NameMasterSTL, model.NameSubSTL.Length,
-                    string.Join(" ", model.ToothElements.Cast<ToothElement>().Select(t => t.ToothNumber + ":" + t.ToothElementTypeID)));
+                    string.Join(" ", model.ToothElements.Cast<ToothElement>().Select((t, j) => t.ToothNumber + ":" + t.ToothElementTypeID + kitText(j))));
             }
         }
 
