@@ -1,9 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 
 namespace Tests
 {
@@ -33,10 +30,7 @@ namespace Tests
             foreach (string dir in new[] { "dav", "lock" })
                 Directory.CreateDirectory(Path.Combine(Root, dir));
             TestUtil.Sh("chmod 777 " + Root + "/dav " + Root + "/lock; htpasswd -cb " + Root + "/htpasswd " + FtpServer.User + " " + FtpServer.Password + " 2>/dev/null");
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = TestUtil.FreePort();
             string conf = Path.Combine(Root, "httpd.conf");
             string load = "";
             foreach (string module in new[] { "mpm_event", "authz_core", "authz_user", "authn_core", "authn_file", "auth_basic", "dav", "dav_fs", "mime" })
@@ -47,21 +41,7 @@ namespace Tests
                 "DAVLockDB " + Root + "/lock/db\nDocumentRoot " + Root + "/dav\n" +
                 "<Directory " + Root + "/dav>\n Dav On\n <If \"-f %{REQUEST_FILENAME}\">\n  ForceType application/octet-stream\n </If>\n" +
                 " AuthType Basic\n AuthName dav\n AuthUserFile " + Root + "/htpasswd\n Require valid-user\n</Directory>\n");
-            Process server = Process.Start(new ProcessStartInfo("/usr/sbin/apache2", "-f " + conf + " -DFOREGROUND") { UseShellExecute = false });
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { server.Kill(); } catch (Exception) { } };
-            for (int i = 0; i < 50; i++)
-            {
-                try
-                {
-                    using (new TcpClient("127.0.0.1", port))
-                        return port;
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
-            }
-            throw new Exception("apache2 did not start");
+            return TestUtil.StartServer(port, new ProcessStartInfo("/usr/sbin/apache2", "-f " + conf + " -DFOREGROUND") { UseShellExecute = false });
         }
     }
 }

@@ -1,9 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 
 namespace Tests
 {
@@ -32,31 +29,14 @@ namespace Tests
         static int Start()
         {
             TestUtil.Sh("id " + User + " >/dev/null 2>&1 || useradd -M -d /tmp -s /bin/sh " + User + "; echo " + User + ":" + Password + " | chpasswd; mkdir -p /var/run/vsftpd/empty");
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = TestUtil.FreePort();
             string conf = Path.Combine(TestUtil.NewFolder(), "vsftpd.conf");
             File.WriteAllText(conf, string.Join("\n", new[] {
                 "listen=YES", "listen_address=127.0.0.1", "listen_port=" + port, "background=NO",
                 "anonymous_enable=NO", "local_enable=YES", "write_enable=YES", "local_umask=022",
                 "local_root=" + Root, "pam_service_name=vsftpd", "seccomp_sandbox=NO",
                 "secure_chroot_dir=/var/run/vsftpd/empty", "pasv_address=127.0.0.1", "xferlog_enable=NO", "" }));
-            Process server = Process.Start(new ProcessStartInfo("/usr/sbin/vsftpd", conf) { UseShellExecute = false });
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { server.Kill(); } catch (Exception) { } };
-            for (int i = 0; i < 50; i++)
-            {
-                try
-                {
-                    using (new TcpClient("127.0.0.1", port))
-                        return port;
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
-            }
-            throw new Exception("vsftpd did not start");
+            return TestUtil.StartServer(port, new ProcessStartInfo("/usr/sbin/vsftpd", conf) { UseShellExecute = false });
         }
     }
 }

@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 
 namespace Tests
 {
@@ -17,6 +20,35 @@ namespace Tests
         {
             using (Process p = Process.Start(new ProcessStartInfo("/bin/sh", "-c \"" + command + "\"") { UseShellExecute = false }))
                 p.WaitForExit();
+        }
+
+        public static int FreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        /// <summary>Starts a test server, ended with the test run, and waits until it listens on the port.</summary>
+        public static int StartServer(int port, ProcessStartInfo start)
+        {
+            Process server = Process.Start(start);
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { server.Kill(); } catch (Exception) { } };
+            for (int i = 0; i < 50; i++)
+            {
+                try
+                {
+                    using (new TcpClient("127.0.0.1", port))
+                        return port;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+            throw new Exception(start.FileName + " did not start");
         }
 
         /// <summary>Moves a machine-wide file aside for the test; Restore puts it back.</summary>
