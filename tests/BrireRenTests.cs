@@ -22,22 +22,13 @@ namespace Tests
             server = FtpServer.NewFolder(out url);
         }
 
-        static byte[] Bytes(int n, int seed)
-        {
-            byte[] data = new byte[n];
-            new Random(seed).NextBytes(data);
-            data[0] = (byte)'\n';
-            data[1] = (byte)'\r';
-            return data;
-        }
-
         string Server(string name) { return Path.Combine(server, name); }
         string Local(string name) { return Path.Combine(local, name); }
 
         [Fact]
         public void UploadSendsFilesWithLockMarkersAndRemovesThemLocally()
         {
-            byte[] a = Bytes(5000, 1), b = Bytes(70000, 2);
+            byte[] a = TestUtil.Bytes(5000, 1), b = TestUtil.Bytes(70000, 2);
             File.WriteAllBytes(Local("a.bin"), a);
             File.WriteAllBytes(Local("b.txt"), b);
             BrireRenRun.WriteSettings("FTP", url, local, "<servermode>false</servermode>");
@@ -54,7 +45,7 @@ namespace Tests
         [Fact]
         public void CompressedUploadGivesSksFilesThatDecompressBack()
         {
-            byte[] a = Bytes(40000, 3);
+            byte[] a = TestUtil.Bytes(40000, 3);
             File.WriteAllBytes(Local("scan.stl"), a);
             BrireRenRun.WriteSettings("ftp", url, local, "<compress>true</compress>");
 
@@ -72,7 +63,7 @@ namespace Tests
         [Fact]
         public void DownloadFetchesLockedFilesAndDeletesThemOnTheServer()
         {
-            byte[] a = Bytes(30000, 4);
+            byte[] a = TestUtil.Bytes(30000, 4);
             File.WriteAllBytes(Server("order.bin"), a);
             File.WriteAllText(Server("order.bin.lock"), "1");
             File.WriteAllText(Server("unlocked.txt"), "still uploading");
@@ -121,11 +112,11 @@ namespace Tests
         public void SizeCheckFetches3OxOrdersAndFoldersOnceTheirSizeStaysAndZipsThem()
         {
             File.WriteAllText(Server("CASE1.3OX"), "<order/>");
-            File.WriteAllBytes(Server("CASE1_upper.stl"), Bytes(2000, 5));
+            File.WriteAllBytes(Server("CASE1_upper.stl"), TestUtil.Bytes(2000, 5));
             string folder = Server("scans");
             Directory.CreateDirectory(folder);
             TestUtil.Sh("chmod 777 " + folder);
-            File.WriteAllBytes(Path.Combine(folder, "s1.stl"), Bytes(1000, 6));
+            File.WriteAllBytes(Path.Combine(folder, "s1.stl"), TestUtil.Bytes(1000, 6));
             BrireRenRun.WriteSettings("ftp", url, local, "<servermode>true</servermode><usesizecheck>true</usesizecheck>");
 
             bool ok;
@@ -144,7 +135,7 @@ namespace Tests
         [Fact]
         public void CompressAndDecompressOptions()
         {
-            byte[] a = Bytes(10000, 7);
+            byte[] a = TestUtil.Bytes(10000, 7);
             File.WriteAllBytes(Local("f.bin"), a);
             BrireRenRun.Main("/compress", Local("f.bin"));
             BrireRenRun.Main("/compress", Local("f.bin"));

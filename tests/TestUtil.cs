@@ -22,6 +22,16 @@ namespace Tests
                 p.WaitForExit();
         }
 
+        /// <summary>Random bytes that start with a line feed and a carriage return, which a text-mode transfer would change.</summary>
+        public static byte[] Bytes(int n, int seed)
+        {
+            byte[] data = new byte[n];
+            new Random(seed).NextBytes(data);
+            data[0] = (byte)'\n';
+            data[1] = (byte)'\r';
+            return data;
+        }
+
         public static int FreePort()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);

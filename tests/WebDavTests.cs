@@ -23,19 +23,12 @@ namespace Tests
         string Server(string name) { return Path.Combine(server, name); }
         string Local(string name) { return Path.Combine(local, name); }
 
-        static byte[] Bytes(int n, int seed)
-        {
-            byte[] data = new byte[n];
-            new Random(seed).NextBytes(data);
-            return data;
-        }
-
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
         public void UploadSendsFilesAndLockMarkers(bool compress)
         {
-            byte[] a = Bytes(20000, 1);
+            byte[] a = TestUtil.Bytes(20000, 1);
             File.WriteAllBytes(Local("a.bin"), a);
             File.WriteAllText(Local("b.txt"), "b");
             string ext = compress ? ".sks" : "";
@@ -60,7 +53,7 @@ namespace Tests
         [InlineData(true)]
         public void DownloadFetchesLockedFilesAndDeletesThemOnTheServer(bool compress)
         {
-            byte[] a = Bytes(30000, 2);
+            byte[] a = TestUtil.Bytes(30000, 2);
             string name = "order.bin";
             if (compress)
             {

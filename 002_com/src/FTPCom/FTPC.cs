@@ -135,39 +135,35 @@ namespace FTPCom
 
         public bool FileDownload(string sName)
         {
-            try
-            {
-                using (FileStream file = new FileStream(Path.Combine(LocalFolder, sName), FileMode.Create, FileAccess.Write))
-                {
-                    if (!Transfer(new FTPCommand("RETR", 150, sName), file, false, "FileDownload"))
-                        return false;
-                }
-            }
-            catch (IOException ex)
-            {
-                Raise(Error, "FileDownload", ex.Message);
-                return false;
-            }
-            Raise(FileDownloadCompleted, "FileDownload", m_sLastReply);
-            return true;
+            return TransferFile(new FTPCommand("RETR", 150, sName), FileMode.Create, FileDownloadCompleted, "FileDownload");
         }
 
         public bool FileUpload(string sName, int iSize)
         {
+            return TransferFile(new FTPCommand("STOR", 150, sName), FileMode.Open, FileUploadCompleted, "FileUpload");
+        }
+
+        /// <summary>
+        /// Moves the file named in the command between LocalFolder and the server: read from it
+        /// when it is opened (upload), written when it is created (download).
+        /// </summary>
+        private bool TransferFile(FTPCommand cmd, FileMode mode, EventHandler<FTPEventArgs> completed, string sFunction)
+        {
+            bool bUpload = mode == FileMode.Open;
             try
             {
-                using (FileStream file = new FileStream(Path.Combine(LocalFolder, sName), FileMode.Open, FileAccess.Read))
+                using (FileStream file = new FileStream(Path.Combine(LocalFolder, cmd.sParam), mode, bUpload ? FileAccess.Read : FileAccess.Write))
                 {
-                    if (!Transfer(new FTPCommand("STOR", 150, sName), file, true, "FileUpload"))
+                    if (!Transfer(cmd, file, bUpload, sFunction))
                         return false;
                 }
             }
             catch (IOException ex)
             {
-                Raise(Error, "FileUpload", ex.Message);
+                Raise(Error, sFunction, ex.Message);
                 return false;
             }
-            Raise(FileUploadCompleted, "FileUpload", m_sLastReply);
+            Raise(completed, sFunction, m_sLastReply);
             return true;
         }
 
