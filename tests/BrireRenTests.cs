@@ -40,6 +40,9 @@ namespace Tests
             Assert.Equal(a, File.ReadAllBytes(Server("a.bin")));
             Assert.Equal(b, File.ReadAllBytes(Server("b.txt")));
             Assert.Contains("DoWork exiting", log);
+            // The pass ended its session: no connection to the server is left open.
+            Assert.DoesNotContain(File.ReadAllLines("/proc/net/tcp").Concat(File.ReadAllLines("/proc/net/tcp6")).Select(l => l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)),
+                f => f[2].EndsWith(":" + FtpServer.Port.ToString("X4")) && f[3] == "01");
         }
 
         [Fact]
@@ -234,6 +237,12 @@ namespace Tests
             Assert.False(new Settings().Initialize());
 
             BrireRenRun.WriteSettings("gopher", "http://localhost/x/", folder);
+            Assert.False(new Settings().Initialize());
+
+            // A bad second block fails the whole load, though the first one was good.
+            BrireRenRun.WriteSettings("webdav", "http://localhost/x/", folder);
+            File.WriteAllText(BrireRenRun.SettingsFile, File.ReadAllText(BrireRenRun.SettingsFile)
+                .Replace("<sendtype>test</sendtype>", "<sendtype>test</sendtype><sendtype>b</sendtype>").Replace("</datatransfer>", "<settings name=\"b\" type=\"gopher\"/></datatransfer>"));
             Assert.False(new Settings().Initialize());
 
             BrireRenRun.WriteSettings("WebDav", "http://localhost/x/", folder,

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -85,6 +86,10 @@ namespace Tests
             Assert.Equal("keep", File.ReadAllText(In("old.STL")));
             Assert.True(MainFormManager.ToExitApplication);
             Assert.Equal("", Program.MergerKompletteSTL);
+
+            // A window made without a model ID opens with its eight empty slots.
+            using (STLMerger empty = new STLMerger(new string[0]))
+                Assert.Equal(8, CyroLioRun.Field<TextBox[]>(empty, "SourceFileBox").Length);
         }
 
         [Fact]
@@ -134,6 +139,43 @@ namespace Tests
                 string.Concat(values.Select(v => "<Object name='Item'><Property name='Value' value='" + v + "'/></Object>")) + "</List></Object>";
         }
 
+        /// <summary>
+        /// The counters that the STL name gives when the STL lies in a folder named after a 3Shape
+        /// order (the folder path's last '\\' part), as "next last prev" positions. Run in a Mono
+        /// without MONO_IOMAP, which keeps the '\\' in the path as Windows does.
+        /// </summary>
+        string Counters(string order, string stl)
+        {
+            string orders = folder + "/lab\\", dir = orders + order;
+            string script = string.Format("using System.IO;\nDirectory.CreateDirectory(@\"{0}\"); File.WriteAllText(@\"{0}/{1}.stl\", \"\"); " +
+                "var t = System.Reflection.Assembly.LoadFrom(@\"{3}\").GetType(\"com.TORDATRA.CyroLio.DentalContainer\"); var job = Activator.CreateInstance(t, true); " +
+                "t.GetMethod(\"GetJobData\").Invoke(job, new object[] {{ @\"{0}/{1}.stl\", @\"{2}\" }}); " +
+                "Func<string, object> f = n => t.GetField(n, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(job); " +
+                "Console.WriteLine(f(\"iPosCounterNext\") + \" \" + f(\"iPosCounterLast\") + \" \" + f(\"iPosCounterPrev\"));",
+                dir, stl, orders, typeof(DentalContainer).Assembly.Location);
+            ProcessStartInfo start = new ProcessStartInfo("csharp") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+            start.EnvironmentVariables.Remove("MONO_IOMAP");
+            using (Process csharp = Process.Start(start))
+            {
+                csharp.StandardInput.WriteLine(script);
+                csharp.StandardInput.Close();
+                string output = csharp.StandardOutput.ReadToEnd();
+                csharp.WaitForExit();
+                return output.Split('\n')[0];
+            }
+        }
+
+        [Fact]
+        public void OrderFolderStemGivesTheCounters()
+        {
+            // The next counter is looked for behind the stem, not at the same digit inside it.
+            Assert.Equal("7 0 5", Counters("Order1", "Order1_1"));
+            // A name without digits has no last counter.
+            Assert.Equal("11 0 0", Counters("Order", "Order_Upper"));
+            // A dot at index 3 with a longer folder name: the stem comes from the name itself.
+            Assert.Equal("0 0 5", Counters("LongOrderName", "abc.x"));
+        }
+
         [Fact]
         public void ThreeShapeOrderListsFdiTeethMaterialsAndShades()
         {
@@ -145,7 +187,8 @@ namespace Tests
                 "<ModelElement><ModelElementIndex>0</ModelElementIndex><Material>Configuration_22_TORDATRA Zirkon LT</Material><Color>Color2</Color><ModelFileName>Model A2.dcm</ModelFileName>" +
                 "<TypeIDs><TypeID UNN='3' TypeClass='Crown' TypeID='x'/><TypeID UNN='30' TypeClass='Pontic' TypeID='y'/></TypeIDs></ModelElement>" +
                 "<ModelElement><Material>Wirobond C+</Material><Color>Color2</Color><ModelFileName>Bridge.dcm</ModelFileName>" +
-                "<TypeIDs><TypeID UNN='17' TypeClass='Coping' TypeID='z'/><TypeID UNN='9' TypeClass='Gingiva' TypeID='g'/></TypeIDs></ModelElement></DentalContainer>");
+                "<TypeIDs><TypeID UNN='17' TypeClass='Coping' TypeID='z'/><TypeID UNN='9' TypeClass='Gingiva' TypeID='g'/></TypeIDs></ModelElement>" +
+                "<ModelElement><Material>Wirobond C+</Material><ModelFileName/></ModelElement></DentalContainer>");
 
             string[] lines = CyroLioRun.Main(new[] { In("order.3OX") }, null).Trim().Replace("\r", "").Replace('\\', '/').Split('\n');
 
@@ -175,6 +218,12 @@ namespace Tests
 
             Assert.Equal("&&&EXOCAD&&&\tTORDATRA Zirkon LT A3\t" + In("crown_21.stl") + "\t0\t21:Crown", listing.Trim());
             Assert.Equal("Normal", Program.DentContainer.OrderImportance);
+
+            // Without a patient ID, a second info file does not repeat the name.
+            File.WriteAllText(In("job.dentalProject"), "<Treatment><Patient><PatientName>Muster</PatientName><PatientFirstName>Max</PatientFirstName></Patient></Treatment>");
+            File.WriteAllText(In("job.modelInfo"), "<ModelInfo/>");
+            CyroLioRun.Main(new[] { In("job.constructionInfo") }, null);
+            Assert.Equal("Muster  Max", Program.DentContainer.PatientLastName);
         }
 
         [Fact]

@@ -6,7 +6,7 @@ namespace Tests
 {
     /// <summary>
     /// vsftpd (Debian) on a free loopback port, started once for the test run, with a local user
-    /// brireren/brireren; files pass byte for byte although BrireRen sends TYPE A.
+    /// brireren/brireren; it converts line ends in ASCII mode (TYPE A), as servers may.
     /// </summary>
     static class FtpServer
     {
@@ -35,7 +35,8 @@ namespace Tests
                 "listen=YES", "listen_address=127.0.0.1", "listen_port=" + port, "background=NO",
                 "anonymous_enable=NO", "local_enable=YES", "write_enable=YES", "local_umask=022",
                 "local_root=" + Root, "pam_service_name=vsftpd", "seccomp_sandbox=NO",
-                "secure_chroot_dir=/var/run/vsftpd/empty", "pasv_address=127.0.0.1", "xferlog_enable=NO", "" }));
+                "secure_chroot_dir=/var/run/vsftpd/empty", "pasv_address=127.0.0.1", "xferlog_enable=NO",
+                "ascii_upload_enable=YES", "ascii_download_enable=YES", "" }));
             return TestUtil.StartServer(port, new ProcessStartInfo("/usr/sbin/vsftpd", conf) { UseShellExecute = false });
         }
     }

@@ -108,6 +108,21 @@ namespace Tests
                 Assert.True(OkEnabled(dialog));
                 Assert.Equal("TORDATRA_AF_STR_BL48_ZR", dialog.newKit.AbutmentKitID);
                 Assert.Equal("LT03", dialog.newKit.Farbe);
+                // Another system clears the chosen diameter.
+                Choose(dialog, "comboBoxSystem", "Nobel Active");
+                Assert.Equal("", CyroLioRun.Field<ComboBox>(dialog, "comboBoxDurchmesser").Text);
+                Assert.False(OkEnabled(dialog));
+            }
+
+            // A preset material with shades also waits for the shade, after any diameter.
+            using (SelectAbutment dialog = new SelectAbutment(false, "AF") { MaterialSelected = "TORDATRA Zirkon LT", ColorSelected = "" })
+            {
+                dialog.Show();
+                Choose(dialog, "comboBoxSystem", "Straumann BL");
+                Choose(dialog, "comboBoxDurchmesser", "4.8");
+                Assert.False(OkEnabled(dialog));
+                Choose(dialog, "comboBoxFarbe", "LT03");
+                Assert.True(OkEnabled(dialog));
             }
         }
     }

@@ -96,10 +96,29 @@ namespace Tests
                 "</D:multistatus>");
 
             MethodInfo extract = typeof(WebdavProtocoll).GetMethod("ExtractFileList", BindingFlags.NonPublic | BindingFlags.Instance);
-            ServerFileInfo[] files = (ServerFileInfo[])extract.Invoke(new WebdavProtocoll(settings), new object[] { dom });
+            ServerFileInfo[] files = (ServerFileInfo[])extract.Invoke(new WebdavProtocoll(settings), new object[] { dom, false });
 
             Assert.Equal(new[] { "b.stl", "a.stl", "job.inf" }, files.Select(f => f.ServerName).ToArray());
             Assert.Equal(20, files[0].Size);
+        }
+
+        [Fact]
+        public void FolderCopyAndPropertyRequestsSucceedOnTheServer()
+        {
+            File.WriteAllText(Server("a.txt"), "a");
+            BrireRenRun.WriteSettings("webdav", url, local);
+            Settings settings = new Settings();
+            Assert.True(settings.Initialize());
+            WebdavProtocoll dav = new WebdavProtocoll(settings);
+
+            Assert.True(dav.MakeDirectory("made"), dav.LastError);
+            Assert.True(Directory.Exists(Server("made")));
+            ServerFileInfo[] dirs;
+            Assert.True(dav.ListDirectories(out dirs));
+            Assert.Equal(new[] { "made" }, dirs.Select(d => d.ServerName).ToArray());
+            Assert.True(dav.Copy("a.txt", "b.txt"), dav.LastError);
+            Assert.Equal("a", File.ReadAllText(Server("b.txt")));
+            Assert.True(dav.DoPROPPATCH("a.txt"), dav.LastError);
         }
 
         static string Response(string href, string type, string length)

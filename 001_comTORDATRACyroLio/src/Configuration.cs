@@ -679,10 +679,13 @@ namespace com.TORDATRA.CyroLio
 
                 string strFilename = strDataPath + @"\Configuration.xml";
 
+                // Saved beside the old file first, so a failed save leaves the old settings.
+                xmlDocument.Save(strFilename + ".tmp");
+
                 if (File.Exists(strFilename) == true)
                     File.Delete(strFilename);
 
-                xmlDocument.Save(strFilename);
+                File.Move(strFilename + ".tmp", strFilename);
 
                 try
                 {

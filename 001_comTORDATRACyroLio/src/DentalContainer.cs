@@ -200,8 +200,8 @@ namespace com.TORDATRA.CyroLio
                         strWortStamm = strOrderNameParent;
                     // Reading character 3 needs a name of at least four characters. A shorter name
                     // throws, which the catch at the end of this method logs, and the method
-                    // stops.
-                    if (Path.GetFileNameWithoutExtension(strSTLFileName).Substring(3, 1) == ".")
+                    // stops. A name shorter than the folder name cannot hold it as its stem.
+                    if (Path.GetFileNameWithoutExtension(strSTLFileName).Substring(3, 1) == "." && Path.GetFileNameWithoutExtension(strSTLFileName).Length >= strOrderNameParent.Length)
                         strWortStamm = strOrderNameParent;
                     // The parent folder name is kept only when a matching order folder exists
                     // under the order directory. Otherwise it is cleared, and the order XML is not
@@ -222,7 +222,7 @@ namespace com.TORDATRA.CyroLio
                     // Worked example: with stem "Order12" and file "Order12_Unit3_5", the suffix
                     // is "Unit3_5". Its start is 8, the loop skips "Unit" to reach position 12,
                     // and the next counter has length 1.
-                    iPosCounterNext = Path.GetFileNameWithoutExtension(strSTLFileName).IndexOf(suffix);
+                    iPosCounterNext = Path.GetFileNameWithoutExtension(strSTLFileName).IndexOf(suffix, strWortStamm.Length);
                     iLenCounterNext = 0;
                     int iCounter = 0;
                     for (; iCounter < suffix.Length; iCounter++)
@@ -261,7 +261,7 @@ namespace com.TORDATRA.CyroLio
                     // counts as a separate last counter if it starts after the end of the next
                     // counter; otherwise its position is reset to 0 and it is not used.
                     iPosCounterLast = suffix.LastIndexOfAny(numbers.ToCharArray());
-                    while (iPosCounterLast == suffix.LastIndexOfAny(numbers.ToCharArray(), iPosCounterLast, 1))
+                    while (iPosCounterLast >= 0 && iPosCounterLast == suffix.LastIndexOfAny(numbers.ToCharArray(), iPosCounterLast, 1))
                         iPosCounterLast--;
                     iPosCounterLast++;
                     if (iPosCounterLast > iPosCounterNext + iLenCounterNext)
@@ -1576,7 +1576,9 @@ namespace com.TORDATRA.CyroLio
 
                 // The patient text is built as ID, then name, then first name, each followed by or
                 // separated with a space. The later Patient/PatientId overwrites the
-                // Treatment-level ID.
+                // Treatment-level ID. It starts empty for each info file, so a project without an
+                // ID does not repeat the name.
+                strPatientLastName = "";
                 if (docProject.SelectSingleNode("Treatment/PatientId") != null && docProject.SelectSingleNode("Treatment/PatientId").InnerText != "")
                     strPatientLastName = docProject.SelectSingleNode("Treatment/PatientId").InnerText + " ";
                 if (docProject.SelectSingleNode("Treatment/Patient/PatientId") != null && docProject.SelectSingleNode("Treatment/Patient/PatientId").InnerText != "")
@@ -1897,7 +1899,7 @@ namespace com.TORDATRA.CyroLio
                                 MQTSColor = NodeSmall1.FirstChild.Value;
                             break;
                         case "ModelFileName":
-                            if (!bCAMFilesWithSTL1 && MyModelFileName == "")
+                            if (!bCAMFilesWithSTL1 && MyModelFileName == "" && NodeSmall1.FirstChild != null)
                             {
                                 MyModelFileName = NodeSmall1.FirstChild.Value;
                                 if (MyModelFileName != "")

@@ -62,10 +62,11 @@ namespace com.TORDATRA.CyroLio
             KompletteSTL = "";
             Program.MergerKompletteSTL = "";
             strModelElementID = "";
-            strModelElementID = args[0];
+            if (args != null && args.Length != 0 && args[0] != null)
+                strModelElementID = args[0];
             // "DUMMY", in any case and with surrounding blanks, skips the master lookup. The box
             // count follows the sub-file list only when a master STL is known.
-            if (args[0].Trim().ToUpper() != "DUMMY" && Program.DentContainer.GetModelMasterSTL(strModelElementID) != "")
+            if (strModelElementID.Trim().ToUpper() != "DUMMY" && Program.DentContainer.GetModelMasterSTL(strModelElementID) != "")
             {
                 //In den SubSTL können es schon mehr als 8 sein, also muss die Box dynamisch angepasst werden
                 //Die 8 ist jetzt nur eine Standardgröße für Fälle wo es keine SubSTLs gibt
@@ -229,7 +230,7 @@ namespace com.TORDATRA.CyroLio
         /// </summary>
         private void SetSourceFile(int iPos)
         {
-            SourceFileBox[iPos].Text = SetSourceFile(false);
+            SourceFileBox[iPos].Text = SetSourceFile(true);
             if (SourceFileBox[iPos].Text == "")
             {
                 AnzEingabeDateien[iPos] = 0;
@@ -250,7 +251,7 @@ namespace com.TORDATRA.CyroLio
 
         private void btnTarget_Click(object sender, System.EventArgs e)
         {
-            textBox9.Text = SetSourceFile(true);
+            textBox9.Text = SetSourceFile(false);
             if (textBox9.Text != "")
             {
                 // Only the file name is kept and its extension forced to ".STL". The folder stays

@@ -315,6 +315,9 @@ namespace com.TORDATRA.CyroLio
       comboBoxMaterial.Items.Clear();
       comboBoxFarbe.Text = "";
       comboBoxFarbe.Items.Clear();
+      // Clearing the list on a change of system raises this with no diameter selected.
+      if (comboBoxDurchmesser.SelectedItem == null)
+        return;
 
       if (MaterialSelected != "")
       {
@@ -339,7 +342,8 @@ namespace com.TORDATRA.CyroLio
           selectedKit.VersorgungstypAX = Kit.VersorgungstypAX;
         }
 
-        btnOK.Enabled = true;
+        // A preset material with colours still needs a colour before OK.
+        btnOK.Enabled = !Defines.IsMaterialWithColor( MaterialSelected );
       }
       else
       {

@@ -44,10 +44,10 @@ namespace com.TORDATRA.DAXchecker
                 sDirectory = @"C:\Filetransfer-to-TORDATRA-Server\";
                 sFilePattern = "*.*";
             }
-            else if (args.Length == 2)
+            else
             {
                 sDirectory = args[0];
-                sFilePattern = args[1];
+                sFilePattern = args.Length > 1 ? args[1] : "*.*";
             }
 
             InitializeComponent();

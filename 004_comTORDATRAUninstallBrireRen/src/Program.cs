@@ -313,6 +313,8 @@ namespace com.TORDATRA.UninstallBrireRen
             catch (Exception ex)
             {
                 string dummy = ex.Message;
+                // The installer learns from the exit code that the steps did not all run.
+                Environment.ExitCode = 1;
             }
         }
         // get right Program Files Directory

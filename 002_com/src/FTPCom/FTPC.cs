@@ -138,7 +138,7 @@ namespace FTPCom
             return TransferFile(new FTPCommand("RETR", 150, sName), FileMode.Create, FileDownloadCompleted, "FileDownload");
         }
 
-        public bool FileUpload(string sName, int iSize)
+        public bool FileUpload(string sName, long lSize)
         {
             return TransferFile(new FTPCommand("STOR", 150, sName), FileMode.Open, FileUploadCompleted, "FileUpload");
         }

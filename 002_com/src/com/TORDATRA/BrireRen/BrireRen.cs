@@ -183,12 +183,14 @@ namespace com.TORDATRA.BrireRen
                                     i++;
                                 }
                             }
+                            // The input is opened first, so an input that cannot be read leaves
+                            // no empty output behind.
+                            FileStream inputStream = new FileStream(theFile, FileMode.Open);
                             FileStream fileStream = new FileStream(theNewFile, FileMode.Create);
                             // In this mode ZOutputStream compresses at the highest level; the
                             // decompress branch builds it without a level, which makes it inflate
                             // instead.
                             ZOutputStream zipStream = new ZOutputStream(fileStream, zlib.zlibConst.Z_BEST_COMPRESSION);	// encoding stream
-                            FileStream inputStream = new FileStream(theFile, FileMode.Open);
                             try
                             {
                                 WorkerClass.CopyStream(inputStream, zipStream);

@@ -52,7 +52,7 @@ namespace com.TORDATRA.BrireRen
             base.OnAfterInstall(savedState);
             // Without the write flag the SetValue call below would throw, since the key would be
             // read-only; a missing key leaves the service entry unchanged.
-            Microsoft.Win32.RegistryKey localKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\" + this.serviceInstaller1.ServiceName, true);
+            using (Microsoft.Win32.RegistryKey localKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\" + this.serviceInstaller1.ServiceName, true))
             if (localKey != null)
             {
                 if (localKey.GetValue("Type") != null)

@@ -121,11 +121,10 @@ namespace com.TORDATRA.BrireRen
         {
             get
             {
-                // The proxy credential is built on first use and cached per server, with the proxy
-                // URI as domain.
+                // The proxy credential is built on first use and cached per server.
                 if ( m_ServerConfiguration [ m_iCurrentServer ].ProxyCredentials == null && !String.IsNullOrEmpty ( ProxyLogin ) )
                 {
-                    m_ServerConfiguration [ m_iCurrentServer ].ProxyCredentials = new NetworkCredential ( ProxyLogin , ProxyPassword , ProxyServer.AbsoluteUri ) ;
+                    m_ServerConfiguration [ m_iCurrentServer ].ProxyCredentials = new NetworkCredential ( ProxyLogin , ProxyPassword ) ;
                 }
                 return m_ServerConfiguration [ m_iCurrentServer ].ProxyCredentials ;
             }
@@ -433,6 +432,7 @@ namespace com.TORDATRA.BrireRen
                 catch(Exception ex)
                 {
                     Console.WriteLine(ex.Message);
+                    bReturn = false;
                 }
             }
             return bReturn;
@@ -445,17 +445,19 @@ namespace com.TORDATRA.BrireRen
             string sConfPath = null;
             // The 64-bit view key is tried first, then the Wow6432Node one; with neither, the
             // fixed fallback folder is returned.
-            RegistryKey rk = Registry.LocalMachine.OpenSubKey ( @"SOFTWARE\3Shape\DentalUpgrade" , true ) ;
+            RegistryKey rk = Registry.LocalMachine.OpenSubKey ( @"SOFTWARE\3Shape\DentalUpgrade" , false ) ;
             if ( rk != null )
             {
                 sConfPath = ( string ) rk.GetValue ( @"DentalControlPanelDir" ) ;
+                rk.Close ( ) ;
             }
             else
             {
-                rk = Registry.LocalMachine.OpenSubKey ( @"SOFTWARE\Wow6432Node\3Shape\DentalUpgrade" , true ) ;
+                rk = Registry.LocalMachine.OpenSubKey ( @"SOFTWARE\Wow6432Node\3Shape\DentalUpgrade" , false ) ;
                 if ( rk != null )
                 {
                     sConfPath = ( string ) rk.GetValue ( @"DentalControlPanelDir" ) ;
+                    rk.Close ( ) ;
                 }
                 else
                     return sDent;

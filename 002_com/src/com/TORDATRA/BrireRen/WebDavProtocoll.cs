@@ -119,6 +119,7 @@ namespace com.TORDATRA.BrireRen
 				if (m_sLastError != string.Empty)
 				{
 					m_sLastError+= "\r\n" + string.Format( "{0} {1} {2}", DateTime.Now.ToShortDateString(), DateTime.Now.ToLongTimeString(), value);
+					return;
 				}
 
 				// Otherwise the error log becomes the method log followed by the time-stamped
@@ -135,14 +136,14 @@ namespace com.TORDATRA.BrireRen
 
 		// list helper methods
 		private ServerFileInfo[]
-		ExtractFileList( XmlDocument dom)
+		ExtractFileList( XmlDocument dom, bool bDirectories)
 		{
 			XmlNamespaceManager nsmgr = new XmlNamespaceManager( dom.NameTable);
 			nsmgr.AddNamespace( "D", "DAV:");
 			nsmgr.AddNamespace( "lp1", "DAV:");
-			// Only non-directory responses are kept, judged by the content type that marks a
-			// collection.
-			XmlNodeList nodes = dom.SelectNodes( "D:multistatus/D:response[D:propstat/D:prop/D:getcontenttype!='httpd/unix-directory']", nsmgr);
+			// Only non-directory responses are kept, or only directories when asked for, judged
+			// by the content type that marks a collection.
+			XmlNodeList nodes = dom.SelectNodes( "D:multistatus/D:response[D:propstat/D:prop/D:getcontenttype" + (bDirectories ? "=" : "!=") + "'httpd/unix-directory']", nsmgr);
 			ArrayList list = new ArrayList();
 			foreach ( XmlNode node in nodes)
 			{
@@ -152,11 +153,11 @@ namespace com.TORDATRA.BrireRen
 					string sServerName = Href.Value;
 					if (sServerName.StartsWith( m_Settings.ServerUri.AbsoluteUri))
 					{
-						sServerName = sServerName.Remove( 0, m_Settings.ServerUri.AbsoluteUri.Length).TrimStart( new char[]{'/'}).Trim();
+						sServerName = sServerName.Remove( 0, m_Settings.ServerUri.AbsoluteUri.Length).Trim( new char[]{'/'}).Trim();
 					}
 					if (sServerName.StartsWith( m_Settings.ServerUri.AbsolutePath))
 					{
-						sServerName = sServerName.Remove( 0, m_Settings.ServerUri.AbsolutePath.Length).TrimStart( new char[]{'/'}).Trim();
+						sServerName = sServerName.Remove( 0, m_Settings.ServerUri.AbsolutePath.Length).Trim( new char[]{'/'}).Trim();
 					}
 					// An empty name is the listed collection itself, so it is skipped.
 					if ((sServerName!=string.Empty))
@@ -296,16 +297,17 @@ namespace com.TORDATRA.BrireRen
 				case HttpStatusCode.Created:
 					switch (command)
 					{
+						case WebdavCommand.Mkcol:
 						case WebdavCommand.Put:
 						case WebdavCommand.Move:
 						case WebdavCommand.Copy:
 							return true;
 					}
 					break;
-				// 207 Multi-Status is accepted only for PROPFIND. Every other command needs 200,
-				// or the 201/204 listed for it.
+				// 207 Multi-Status is accepted only for PROPFIND and PROPPATCH. Every other command
+				// needs 200, or the 201/204 listed for it.
 				case (HttpStatusCode)207: // WebDAV specific status code 207 for PROPFIND
-					if (command == WebdavCommand.Propfind)
+					if (command == WebdavCommand.Propfind || command == WebdavCommand.Proppatch)
 					{
 						return true;
 					}
@@ -330,6 +332,7 @@ namespace com.TORDATRA.BrireRen
 		{
 			sStreamResult = Stream.Null;
 			bool bResult = false;
+			HttpWebResponse response = null;
 			try
 			{
 				HttpWebRequest request = BuildRequest(uri, command, sFilename, headers);
@@ -345,7 +348,7 @@ namespace com.TORDATRA.BrireRen
 				// Logged before GetResponse, so a following LastError entry carries this request
 				// line in front of it.
 				LastMethode = string.Format("Sending method '{0}' with a length of {2} bytes to uri '{1}'.", request.Method, request.RequestUri, request.ContentLength);
-				HttpWebResponse response = request.GetResponse() as HttpWebResponse;
+				response = request.GetResponse() as HttpWebResponse;
 				if (ExpectedWebReponse( command, response.StatusCode))
 				{
 					bResult = true;
@@ -396,6 +399,10 @@ namespace com.TORDATRA.BrireRen
 			catch (Exception e)
 			{
 				LastError = string.Format("Request received exception: {0}", e.Message);
+				if ( response != null )
+				{
+					response.Close();
+				}
 			}
 			return bResult;
 		}
@@ -475,7 +482,7 @@ namespace com.TORDATRA.BrireRen
 				try
 				{
 				readStreamDom.Load( receiveStream);
-				files = ExtractFileList( readStreamDom);
+				files = ExtractFileList( readStreamDom, false);
 				}
 				catch(Exception)
 				{
@@ -527,8 +534,15 @@ namespace com.TORDATRA.BrireRen
 			{
 				receiveStream.Position = 0;
 				XmlDocument readStreamDom = new XmlDocument();
+				try
+				{
 				readStreamDom.Load( receiveStream);
-				dirs = ExtractFileList( readStreamDom);
+				dirs = ExtractFileList( readStreamDom, true);
+				}
+				catch(Exception)
+				{
+					bResult = false;
+				}
 			}
 
 			if (receiveStream != Stream.Null)
@@ -548,8 +562,18 @@ namespace com.TORDATRA.BrireRen
 
 			WebHeaderCollection header = new WebHeaderCollection();
 
+			MemoryStream mem = new MemoryStream();
+			StreamWriter sw = new StreamWriter(mem, Encoding.UTF8);
+			sw.Write("<?xml version=\"1.0\" encoding=\"UTF-8\" ?>" +
+				"<a:propertyupdate xmlns:a=\"DAV:\"/>");
+			sw.Flush();
+			mem.Position = 0;
+
 			Stream receiveStream = Stream.Null;
-			bResult = SendRequest( m_Settings.ServerUri, WebdavCommand.Proppatch, sRemoteFile, header, Stream.Null, out receiveStream);
+			bResult = SendRequest( m_Settings.ServerUri, WebdavCommand.Proppatch, sRemoteFile, header, mem, out receiveStream);
+
+			mem.Close();
+			sw.Close();
 
 			if (receiveStream != Stream.Null)
 			{
@@ -587,6 +611,7 @@ namespace com.TORDATRA.BrireRen
 			m_bIsInProgress = true;
 
 			WebHeaderCollection header = new WebHeaderCollection();
+			header.Add( "Destination", m_Settings.ServerUri.AbsoluteUri.TrimEnd( '/') + "/" + sTo);
 
 			Stream receiveStream = Stream.Null;
 			bResult = SendRequest( m_Settings.ServerUri, WebdavCommand.Copy, sFrom, header, Stream.Null, out receiveStream);
@@ -608,7 +633,7 @@ namespace com.TORDATRA.BrireRen
 
 			WebHeaderCollection header = new WebHeaderCollection();
 			// "Overwrite: F" makes the server refuse the move when the target already exists.
-			header.Add( "Destination", m_Settings.ServerUri.AbsoluteUri + "/" + sTo);
+			header.Add( "Destination", m_Settings.ServerUri.AbsoluteUri.TrimEnd( '/') + "/" + sTo);
 			header.Add( "Overwrite", "F");
 
 			Stream receiveStream = Stream.Null;
@@ -657,8 +682,15 @@ namespace com.TORDATRA.BrireRen
 			{
 				receiveStream.Position = 0;
 				XmlDocument readStreamDom = new XmlDocument();
+				try
+				{
 				readStreamDom.Load( receiveStream);
 				file.LockToken = ExtractLocktoken( readStreamDom);
+				}
+				catch(Exception)
+				{
+					bResult = false;
+				}
 			}
 			bResult = file.LockToken!=string.Empty;
 			if (receiveStream != Stream.Null)
@@ -715,13 +747,6 @@ namespace com.TORDATRA.BrireRen
 			{
 				try
 				{
-					if (file.Exists)
-					{
-						// The old local file is removed first, because File.Move below throws when
-						// the target exists.
-						File.Delete( file.LocalName);
-					}
-
 					// The download goes into a temporary file and is moved into place only after
 					// both streams are closed.
 					string sLocalName = Path.GetTempFileName();
@@ -744,6 +769,12 @@ namespace com.TORDATRA.BrireRen
 					receiveStream.Close();
 					writeStream.Close();
 
+					if (file.Exists)
+					{
+						// The old local file is removed only now, because File.Move below throws
+						// when the target exists.
+						File.Delete( file.LocalName);
+					}
 					File.Move( sLocalName, file.LocalName);
 				}
 				catch(Exception e)

@@ -451,6 +451,10 @@ namespace com.TORDATRA.BrireRen
                                 LogLn("skipping");
                             }
                         }
+                        if (serverprotocol.IsConnected == true)
+                        {
+                            serverprotocol.Disconnect();
+                        }
                     }
                     else
                     {
@@ -885,7 +889,7 @@ namespace com.TORDATRA.BrireRen
                                     FileInfo fileLocal = new FileInfo(file.LocalName);
                                     ServerFileInfo received = ServerFileInfo.CreateFromLocal(file.LocalName);
 
-                                    if (received.Size == fileLocal.Length)
+                                    if (file.Size == fileLocal.Length)
                                     {
                                         Log("deleting {0} on server ... ", file.ServerName);
                                         if (serverprotocol.Delete(file) == true)
@@ -908,7 +912,7 @@ namespace com.TORDATRA.BrireRen
                                     }
                                     else
                                     {
-                                        LogLn("filesize missmatch: server={0}b local={1} - Deleting local file.", fileLocal.Length, received.Size);
+                                        LogLn("filesize missmatch: server={0}b local={1} - Deleting local file.", file.Size, fileLocal.Length);
                                         File.Delete(file.LocalName);
                                     }
                                 }
@@ -990,7 +994,7 @@ namespace com.TORDATRA.BrireRen
                                 {
                                     FileSecurity fSecurity = File.GetAccessControl(file.LocalName);
                                     SecurityIdentifier sid = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-                                    FileSystemAccessRule acl = new FileSystemAccessRule(sid, FileSystemRights.FullControl, AccessControlType.Allow);
+                                    FileSystemAccessRule acl = new FileSystemAccessRule(sid, FileSystemRights.ReadAndExecute, AccessControlType.Allow);
 
                                     fSecurity.AddAccessRule(acl);
 
@@ -1005,7 +1009,7 @@ namespace com.TORDATRA.BrireRen
                                 }
                                 else
                                 {
-                                  LogLn("failed to grant full rights for file: {0}: ({1})", file.LocalName, ex.Message);
+                                  LogLn("failed to grant read rights for file: {0}: ({1})", file.LocalName, ex.Message);
                                 }
                             }
                         }

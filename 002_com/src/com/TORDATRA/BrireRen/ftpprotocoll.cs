@@ -118,7 +118,10 @@ namespace com.TORDATRA.BrireRen
         public bool Connect()
         {
             // Each connect builds a fresh component and subscribes to its events. m_bIsConnected
-            // becomes true only if connect, login and the folder walk all succeed.
+            // becomes true only if connect, login and the folder walk all succeed. An earlier
+            // component is disconnected first.
+            if (m_FTPC != null)
+                m_FTPC.Disconnect();
             m_FTPC = new FTPCom.FTPC();
 
             m_FTPC.Hostname = m_Settings.ServerUri.Host;
@@ -126,7 +129,7 @@ namespace com.TORDATRA.BrireRen
             m_FTPC.Password = m_Settings.Password;
             m_FTPC.Port = m_Settings.ServerUri.Port;
             m_FTPC.RemoteFolder = Uri.UnescapeDataString( m_Settings.ServerUri.AbsolutePath );
-            m_FTPC.Type = "A"; // connection type is ASCII mode fixed
+            m_FTPC.Type = "I"; // connection type is binary (image) mode fixed
             m_FTPC.Username = m_Settings.Login;
 
             // connect self event handler functions to FTPC events
@@ -153,9 +156,9 @@ namespace com.TORDATRA.BrireRen
             bRes = m_FTPC.Connect();
                 
             // The "starved" messages below mean the call was accepted but no event arrived within
-            // g_iTimeout.
+            // g_iTimeout, or the event came with an error in LastError.
             if( bRes )
-                bRes = m_CurrentEvent.WaitOne(g_iTimeout, false);
+                bRes = m_CurrentEvent.WaitOne(g_iTimeout, false) && LastError == String.Empty;
             else
                 LastError = "Connect call failed.";
 
@@ -166,7 +169,7 @@ namespace com.TORDATRA.BrireRen
                 bRes = m_FTPC.Login();
 
                 if( bRes )
-                    bRes = m_CurrentEvent.WaitOne(g_iTimeout, false);
+                    bRes = m_CurrentEvent.WaitOne(g_iTimeout, false) && LastError == String.Empty;
                 else
                     LastError = "Login call failed.";
 
@@ -213,7 +216,7 @@ namespace com.TORDATRA.BrireRen
             m_CurrentEvent.Reset();
             m_FTPC.ListFiles();
 
-            bool bRes = m_CurrentEvent.WaitOne(g_iTimeout, false);
+            bool bRes = m_CurrentEvent.WaitOne(g_iTimeout, false) && LastError == String.Empty;
 
             if (bRes)
                 files = m_sFiles;
@@ -239,7 +242,7 @@ namespace com.TORDATRA.BrireRen
             m_CurrentEvent.Reset();
             m_FTPC.ListDirectories();
 
-            bool bRes = m_CurrentEvent.WaitOne(g_iTimeout, false);
+            bool bRes = m_CurrentEvent.WaitOne(g_iTimeout, false) && LastError == String.Empty;
 
             if (bRes)
                 dirs = m_sFiles;
@@ -261,10 +264,10 @@ namespace com.TORDATRA.BrireRen
             m_bIsInProgress = true;
             LastError = String.Empty;
 
-            m_FTPC.DirCreate(sColName);
+            bool bRes = m_FTPC.DirCreate(sColName);
 
             m_bIsInProgress = false;
-            return true;
+            return bRes;
         }
 
         /// <summary>
@@ -344,8 +347,10 @@ namespace com.TORDATRA.BrireRen
                 // A compressed file arrives as its zlib stream under the server name and is
                 // inflated into the local name.
                 string sCompressed = Path.Combine(m_FTPC.LocalFolder, file.ServerName);
+                long lReceived = -1;
                 if (file.Compress && File.Exists(sCompressed))
                 {
+                    lReceived = new FileInfo(sCompressed).Length;
                     try
                     {
                         using (FileStream input = File.OpenRead(sCompressed))
@@ -378,6 +383,10 @@ namespace com.TORDATRA.BrireRen
 
                 if (!bRes)
                     LastError = String.Format("file {0} not found or filesize missmatched.", file.ServerName);
+                // A complete compressed download takes the size of the inflated file, as the
+                // caller compares it with the local file.
+                else if (lReceived == file.Size)
+                    file.Size = new FileInfo(file.LocalName).Length;
             }
             else
                 LastError = "get command failed.";
@@ -424,10 +433,9 @@ namespace com.TORDATRA.BrireRen
                 using (ZOutputStream zip = new ZOutputStream(File.Create(Path.Combine(m_FTPC.LocalFolder, file.ServerName)), zlibConst.Z_BEST_COMPRESSION))
                     WorkerClass.CopyStream(input, zip);
             }
-            // Convert.ToInt32 throws OverflowException for sizes beyond the Int32 range.
-            m_FTPC.FileUpload(file.ServerName, Convert.ToInt32(file.Size));
-            // There is no timeout here, so this returns only once the component signals.
-            bool bRes = m_CurrentEvent.WaitOne();
+            // There is no timeout here, so an accepted upload returns only once the component
+            // signals.
+            bool bRes = m_FTPC.FileUpload(file.ServerName, file.Size) && m_CurrentEvent.WaitOne() && LastError == String.Empty;
             if (file.Compress)
             {
                 File.Delete(Path.Combine(m_FTPC.LocalFolder, file.ServerName));
@@ -545,21 +553,20 @@ namespace com.TORDATRA.BrireRen
 
         void m_FTPC_ConnectionFailure(object sender, FTPCom.FTPEventArgs e)
         {
+            // Clearing m_bIsConnected here also ends the wait loop in Get, and Set releases any
+            // caller still blocked on the event. The message is kept after Disconnect cleared
+            // the log.
+            Disconnect();
             if (e.Message != String.Empty)
                 LastError = e.Message;
-
-            // Clearing m_bIsConnected here also ends the wait loop in Get, and Set releases any
-            // caller still blocked on the event.
-            Disconnect();
             m_CurrentEvent.Set();
         }
 
         void m_FTPC_ConnectionTerminated(object sender, FTPCom.FTPEventArgs e)
         {
+            Disconnect();
             if (e.Message != String.Empty)
                 LastError = e.Message;
-
-            Disconnect();
             m_CurrentEvent.Set();
         }
     }
