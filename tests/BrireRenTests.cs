@@ -15,7 +15,7 @@ namespace Tests
     {
         readonly string local = TestUtil.NewFolder();
         string url;
-        readonly string server;
+        string server;
 
         public BrireRenTests()
         {
@@ -111,16 +111,20 @@ namespace Tests
             Assert.False(File.Exists(Path.Combine(target, "other.xml")));
         }
 
-        [Fact]
-        public void SizeCheckFetches3OxOrdersAndFoldersOnceTheirSizeStaysAndZipsThem()
+        [Theory]
+        [InlineData("ftp")]
+        [InlineData("webdav")]
+        public void SizeCheckFetches3OxOrdersAndFoldersOnceTheirSizeStaysAndZipsThem(string type)
         {
+            if (type == "webdav")
+                server = DavServer.NewFolder(out url);
             File.WriteAllText(Server("CASE1.3OX"), "<order/>");
             File.WriteAllBytes(Server("CASE1_upper.stl"), TestUtil.Bytes(2000, 5));
             string folder = Server("scans");
             Directory.CreateDirectory(folder);
             TestUtil.Sh("chmod 777 " + folder);
             File.WriteAllBytes(Path.Combine(folder, "s1.stl"), TestUtil.Bytes(1000, 6));
-            BrireRenRun.WriteSettings("ftp", url, local, "<servermode>true</servermode><usesizecheck>true</usesizecheck>");
+            BrireRenRun.WriteSettings(type, url, local, "<servermode>true</servermode><usesizecheck>true</usesizecheck>");
 
             bool ok;
             string log = BrireRenRun.App(() => File.Exists(Local("CASE1.zip")) && File.Exists(Local("scans.zip")) && !Directory.Exists(folder), out ok);

@@ -651,7 +651,7 @@ namespace com.TORDATRA.BrireRen
                                 serverprotocol.Disconnect();
                             }
 
-                            settings.SetURI(serverAbsoluteUri + @"/" + subdirectory.ServerName);
+                            settings.SetURI(serverAbsoluteUri.TrimEnd('/') + @"/" + subdirectory.ServerName);
                             settings.SetDirectory(subdirname);
 
                             if (serverprotocol.Connect() == true)
