@@ -887,7 +887,6 @@ namespace com.TORDATRA.BrireRen
                                 if (file.Exists == true)
                                 {
                                     FileInfo fileLocal = new FileInfo(file.LocalName);
-                                    ServerFileInfo received = ServerFileInfo.CreateFromLocal(file.LocalName);
 
                                     if (file.Size == fileLocal.Length)
                                     {
