@@ -66,10 +66,10 @@ namespace com.TORDATRA.DAXchecker
                 xDoc.Load(ConfigPath + @"\Configuration.xml");
 
                 // Without this node, the default de-DE is kept.
-                System.Xml.XmlNode xGeneral = xDoc.SelectSingleNode("Configuration/General/Language");
-                if (xGeneral != null)
+                System.Xml.XmlNode xLanguage = xDoc.SelectSingleNode("Configuration/General/Language");
+                if (xLanguage != null)
                 {
-                    Language = xGeneral.InnerText;
+                    Language = xLanguage.InnerText;
                 }
             };
             // Writing back here makes the FileTransfer file exist, so later starts read it before
@@ -214,20 +214,20 @@ namespace com.TORDATRA.DAXchecker
                     langNode.InnerText = Language;
                     genNode.AppendChild(langNode);
 
-           // Save ImageFolder
-           string ImageFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) +
+           // Save to the FileTransfer folder
+           string ConfigFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) +
             @"\TORDATRA-Medical\FileTransfer";
-           if (Directory.Exists(ImageFolder) == false)
+           if (Directory.Exists(ConfigFolder) == false)
            {
-               Directory.CreateDirectory(ImageFolder);
+               Directory.CreateDirectory(ConfigFolder);
            }
 
-           string ImageFilePath = ImageFolder + @"\Configuration.xml";
-           if (File.Exists(ImageFilePath) == true)
+           string ConfigFilePath = ConfigFolder + @"\Configuration.xml";
+           if (File.Exists(ConfigFilePath) == true)
            {
-               File.Delete(ImageFilePath);
+               File.Delete(ConfigFilePath);
            }
-           doc.Save(ImageFilePath);
+           doc.Save(ConfigFilePath);
        }
 
        private void ChangeLanguage(object sender, KeyEventArgs e)

@@ -14,7 +14,7 @@ namespace com.TORDATRA.DAXchecker
 		{
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
-			// MainForm expects no arguments, or exactly a folder and file pattern.
+			// MainForm takes no arguments, a folder, or a folder and file pattern.
 			Application.Run(new MainForm(args));
 		}
 
