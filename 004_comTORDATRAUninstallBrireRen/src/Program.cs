@@ -22,9 +22,8 @@ namespace com.TORDATRA.UninstallBrireRen
         [STAThread]
         static void Main(string[] args)
         {
-            // Any exception ends all remaining steps at once and is swallowed below, so a failure
-            // in one step skips every later one. Main returns void, so the exit code does not
-            // reflect the failure.
+            // Any exception ends all remaining steps at once and is caught below, so a failure
+            // in one step skips every later one, and the exit code becomes 1.
             try
             {
                 System.Windows.Forms.Application.EnableVisualStyles();
@@ -76,11 +75,11 @@ namespace com.TORDATRA.UninstallBrireRen
                     }
                 }
 
-                foreach (ServiceController serviceProcessor in serviceControllerForStopping)
+                foreach (ServiceController oldFileTransferService in serviceControllerForStopping)
                 {
                     // The older service is matched by display name, while the newer one above is
                     // matched by service name.
-                    if (serviceProcessor.DisplayName == "Velbevex Filetransfer")                   // find Uninstall Service
+                    if (oldFileTransferService.DisplayName == "Velbevex Filetransfer")                   // find Uninstall Service
                     {
 
                         {
@@ -88,11 +87,11 @@ namespace com.TORDATRA.UninstallBrireRen
                             bool Is_tordatra_tmp_created = false;
 
                             {
-                                if (serviceProcessor.Status.ToString() == "Running")
+                                if (oldFileTransferService.Status.ToString() == "Running")
                                 {
-                                    serviceProcessor.Stop();
-                                    serviceProcessor.WaitForStatus(ServiceControllerStatus.Stopped);
-                                    serviceProcessor.Close();
+                                    oldFileTransferService.Stop();
+                                    oldFileTransferService.WaitForStatus(ServiceControllerStatus.Stopped);
+                                    oldFileTransferService.Close();
                                 }
                             }
 
@@ -133,7 +132,7 @@ namespace com.TORDATRA.UninstallBrireRen
                             finally
                             {
                                 if (objStreamWriter != null)
-                                    ((IDisposable)objStreamWriter).Dispose();
+                                    objStreamWriter.Dispose();
                             }
 
                             objFileStream.Close();
@@ -310,9 +309,8 @@ namespace com.TORDATRA.UninstallBrireRen
 
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string dummy = ex.Message;
                 // The installer learns from the exit code that the steps did not all run.
                 Environment.ExitCode = 1;
             }
