@@ -30,7 +30,7 @@ namespace com.TORDATRA.BrireRen
         static readonly int WAITTIMEOUT = 12000;
 
         const int GB_STOP = 128;
-        const int TT_STOP = 129;
+        internal const int TT_STOP = 129;
         const int TEST_STUFF = 130;
 
         public BrireRen()
@@ -54,9 +54,8 @@ namespace com.TORDATRA.BrireRen
             {
                 EventLog.WriteEntry(message, type, EventID);
             }
-            catch (Exception exception)
+            catch (Exception)
             {
-                string s = exception.Message;
                 // Writing fails when the event log is full; switching to overwrite with a 7-day
                 // minimum lets later entries succeed, but the current message is lost.
                 EventLog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 7);
@@ -267,9 +266,8 @@ namespace com.TORDATRA.BrireRen
             {
                 service.EventLog.WriteEntry("Main - Service starting", System.Diagnostics.EventLogEntryType.Information, 0);
             }
-            catch (Exception inner)
+            catch (Exception)
             {
-                string s = inner.Message;
             }
 
 
@@ -284,9 +282,8 @@ namespace com.TORDATRA.BrireRen
             {
                 service.EventLog.WriteEntry("Main - Service exiting", System.Diagnostics.EventLogEntryType.Information, 0);
             }
-            catch (Exception inner)
+            catch (Exception)
             {
-                string s = inner.Message;
             }
         }
 
@@ -412,9 +409,8 @@ namespace com.TORDATRA.BrireRen
                 // can take up to 12.
                 this.RequestAdditionalTime(4000);
             }
-            catch (Exception inner)
+            catch (Exception)
             {
-                string s = inner.Message;
             }
             if ((m_WorkThread != null) && m_WorkThread.IsAlive)
             {

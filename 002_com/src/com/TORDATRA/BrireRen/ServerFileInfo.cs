@@ -133,9 +133,7 @@ namespace com.TORDATRA.BrireRen
 			if( compress )
 			{
 				sfi.m_bCompress = true;
-				// The literal ".sks" here has to match WorkerClass.CompressedExtension, otherwise
-				// CreateFromServer would not strip it on the way back.
-				sfi.m_sServerName += ".sks";
+				sfi.m_sServerName += WorkerClass.CompressedExtension;
 			}
 			return sfi;
 		}
@@ -145,7 +143,7 @@ namespace com.TORDATRA.BrireRen
 			if( compress )
 			{
 				sfi.m_bCompress = true;
-				sfi.m_sServerName += ".sks";
+				sfi.m_sServerName += WorkerClass.CompressedExtension;
 			}
 			return sfi;
 		}

@@ -469,9 +469,9 @@ namespace com.TORDATRA.BrireRen
                 string sAppCustomizationPath = sConfPath + @"DSAppCustomization.xml";
                 if ( File.Exists ( sAppCustomizationPath ) == false )
                     return sDent;
-                XmlDocument doch = new XmlDocument();
-                doch.Load(sAppCustomizationPath);
-                XmlNode node = doch.DocumentElement.SelectSingleNode("Object[@name='MainObject']/Object[@name='RootConfigFolder']/Property[@name='Folder']");
+                XmlDocument appCustomizationDoc = new XmlDocument();
+                appCustomizationDoc.Load(sAppCustomizationPath);
+                XmlNode node = appCustomizationDoc.DocumentElement.SelectSingleNode("Object[@name='MainObject']/Object[@name='RootConfigFolder']/Property[@name='Folder']");
                 // The folder is taken from the second attribute of the node by position, not by
                 // name; a missing node throws here.
                 sCustomizationPath = node.Attributes[1].Value;

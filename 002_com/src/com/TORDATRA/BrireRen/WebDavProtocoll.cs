@@ -178,13 +178,13 @@ namespace com.TORDATRA.BrireRen
 						{
 							continue;
 						}
-						XmlText lenght = node.SelectSingleNode( "D:propstat/D:prop/lp1:getcontentlength/text()", nsmgr) as XmlText;
-						if (lenght != null )
+						XmlText contentLength = node.SelectSingleNode( "D:propstat/D:prop/lp1:getcontentlength/text()", nsmgr) as XmlText;
+						if (contentLength != null )
 						{
 							try
 							{
 								// A length that does not parse leaves Size at its default.
-								fileInfo.Size = long.Parse( lenght.Value);
+								fileInfo.Size = long.Parse( contentLength.Value);
 							}
 							catch
 							{
@@ -827,7 +827,7 @@ namespace com.TORDATRA.BrireRen
 					if (file.Compress)
 					{
 						// compress the file stream with zlib
-						ZOutputStream zipStream = new ZOutputStream(copyStream, -1);
+						ZOutputStream zipStream = new ZOutputStream(copyStream, zlibConst.Z_DEFAULT_COMPRESSION);
 						bResult = WorkerClass.CopyStream( readStream, zipStream);
 						// finish() flushes the remaining compressed data before the buffer is
 						// rewound and sent.

@@ -87,14 +87,14 @@ namespace com.TORDATRA.BrireRen
 			ServiceController sc = new ServiceController("BrireRen");
 			if (sc.CanStop == true)
 			{
-				sc.ExecuteCommand(129);
+				sc.ExecuteCommand(BrireRen.TT_STOP);
 			}	  
 		}
 		enum ThreadCommand : int
 		{
             Terminate = 0,
-			Timeout   = 100 + 158,
-            Restart = 100 + 159,
+			Timeout   = WaitHandle.WaitTimeout,
+            Restart = 259,
 		}
 		
 		private static Boolean m_bDoTerminate = false;
@@ -252,9 +252,8 @@ namespace com.TORDATRA.BrireRen
 								"\n\rLine    : " + sline +
 								"\n\rColumn  : " + scol;
 				}
-				catch (Exception ex2)
+				catch (Exception)
 				{
-					string sError = ex2.Message;
 				}
 
 				if (m_bHasNewLine == true)
@@ -857,10 +856,10 @@ namespace com.TORDATRA.BrireRen
 
                             ServerFileInfo lockinfo = file.CreateLockInfo();
 
-                            Boolean isTeeMod = settings.UseDirectorySizeCheck;
+                            Boolean isSizeCheckMode = settings.UseDirectorySizeCheck;
 
                             // skip files without a lock file on the remote server
-                            if (isTeeMod == false && serverprotocol.Exists(lockinfo) == false)
+                            if (isSizeCheckMode == false && serverprotocol.Exists(lockinfo) == false)
                             {
                                 LogLn("skipping unlocked file {0}", lockinfo.ServerName);
                                 continue;
@@ -895,11 +894,11 @@ namespace com.TORDATRA.BrireRen
                                         {
                                             LogLn("done.");
 
-                                            if (isTeeMod == false)
+                                            if (isSizeCheckMode == false)
                                             {
                                                 Log("deleting lockfile {0} on server ... ", lockinfo.ServerName);
                                             }
-                                            if (isTeeMod == false)
+                                            if (isSizeCheckMode == false)
                                             {
                                                 LogLn(serverprotocol.Delete(lockinfo) == true ? "done." : "failed: " + serverprotocol.LastError);
                                             }
@@ -953,7 +952,7 @@ namespace com.TORDATRA.BrireRen
                                         finally
                                         {
                                             if(output != null)
-                                               (output as IDisposable).Dispose();
+                                               output.Dispose();
                                         }
                                         int steps = 10;
                                         FileInfo file1 = new FileInfo(file.LocalName);
@@ -979,7 +978,7 @@ namespace com.TORDATRA.BrireRen
                                             finally
                                             {
                                                 if (outputDummy != null)
-                                                   (outputDummy as IDisposable).Dispose();
+                                                   outputDummy.Dispose();
                                             }
                                             LogLn("Moved to target : {0}", fn);
                                         }
