@@ -123,11 +123,11 @@ namespace com.TORDATRA.CyroLio
         public Lab GetSelectedLab()
         {
             Lab lab = new Lab("", "", "", false);
-            foreach (Lab id in Labs)
+            foreach (Lab lab2 in Labs)
             {
-                if (id.Selected == true)
+                if (lab2.Selected == true)
                 {
-                    return id;
+                    return lab2;
                 }
             }
 
@@ -495,7 +495,6 @@ namespace com.TORDATRA.CyroLio
             }
             catch (Exception ex)
             {
-                string strMessage = ex.Message;
                 Program.ExceptionLogging(ex);
                 return false;
             }
@@ -672,7 +671,7 @@ namespace com.TORDATRA.CyroLio
                     xmlNodeHideIndications.AppendChild(xmlNode);
                 }
 
-                string strDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\TORDATRA-Medical\FileGenerator";
+                string strDataPath = ConfigPath;
 
                 if (!Directory.Exists(strDataPath))
                     Directory.CreateDirectory(strDataPath);
@@ -703,13 +702,11 @@ namespace com.TORDATRA.CyroLio
                 }
                 catch (Exception ex)
                 {
-                    string strMessage = ex.Message;
                     Program.ExceptionLogging(ex);
                 }
             }
             catch (Exception ex)
             {
-                string strMessage = ex.Message;
                 Program.ExceptionLogging(ex);
             }
         }

@@ -116,7 +116,6 @@ namespace com.TORDATRA.CyroLio
             }
             catch (Exception Ex)
             {
-                string str = Ex.Message;
                 Program.ExceptionLogging(Ex);
                 return "";
             }
@@ -480,7 +479,7 @@ namespace com.TORDATRA.CyroLio
                                         {
                                             string numFacets = node.Attributes["facet_count"].Value.ToString();
                                             if (numFacets != null && numFacets.Length > 0)
-                                                MofifyNumFacets(actModelElement.GetModelID(), Convert.ToInt32(numFacets), atr);
+                                                ModifyNumFacets(actModelElement.GetModelID(), Convert.ToInt32(numFacets), atr);
                                         }
                                     }
                                 }
@@ -491,7 +490,6 @@ namespace com.TORDATRA.CyroLio
             }
             catch (Exception Ex)
             {
-                string str = Ex.Message;
                 Program.ExceptionLogging(Ex);
             }
 
@@ -510,7 +508,7 @@ namespace com.TORDATRA.CyroLio
 
             ModelElement dummyModelElement = new ModelElement("dummy", "", "", "");
             ModelElements.Add(dummyModelElement);
-            MofifyMasterSTL(dummyModelElement.GetModelID(), strSTLInputFile);
+            ModifyMasterSTL(dummyModelElement.GetModelID(), strSTLInputFile);
             return dummyModelElement.GetModelID();
         }
 
@@ -544,7 +542,7 @@ namespace com.TORDATRA.CyroLio
         /// Sets the master STL on every model with the given ID. The remove and reinsert keep each
         /// element at the same position.
         /// </summary>
-        public void MofifyMasterSTL(string strModelElementID, string strNameMasterSTL)
+        public void ModifyMasterSTL(string strModelElementID, string strNameMasterSTL)
         {
             for (int ModelPos = 0; ModelPos < ModelElements.Count; ModelPos++)
             {
@@ -558,7 +556,7 @@ namespace com.TORDATRA.CyroLio
             }
         }
 
-        public void MofifyNumFacets(string strModelElementID, int iNum, string strDCMFile)
+        public void ModifyNumFacets(string strModelElementID, int iNum, string strDCMFile)
         {
             // Spaces become underscores so the DCM name matches the STL naming. When a DCM name is
             // given, models are matched by file name and the ID is not used.
@@ -616,7 +614,7 @@ namespace com.TORDATRA.CyroLio
                     if (ModelElements.Count != 1)
                         OnlyOneDummyModel(strSTLInputFile);
                     ModelElement actModelElement = (ModelElement)ModelElements[0];
-                    MofifyMasterSTL(actModelElement.GetModelID(), strSTLInputFile);
+                    ModifyMasterSTL(actModelElement.GetModelID(), strSTLInputFile);
                     return;
                 }
 
@@ -654,7 +652,7 @@ namespace com.TORDATRA.CyroLio
                 {
                     for (int i = 0; i < alSTL.Count; i++)
                     {
-                        if (!UpPerm.Contains((string)alSTL[i]))
+                        if (!UpPerm.Contains(alSTL[i]))
                             alSTL.RemoveAt(i--);
                         else
                         {
@@ -695,9 +693,9 @@ namespace com.TORDATRA.CyroLio
                                 // [c,a,b,c], then [c,a,b], then [c,a,a,b], and ends as [c,a,b].
                                 // The order of these four steps matters, because each index is
                                 // read after the previous insert or remove.
-                                alSTLLast.Insert(i, (string)alSTLLast[j]);
+                                alSTLLast.Insert(i, alSTLLast[j]);
                                 alSTLLast.RemoveAt(j + 1);
-                                alSTLLast.Insert(j, (string)alSTLLast[i + 1]);
+                                alSTLLast.Insert(j, alSTLLast[i + 1]);
                                 alSTLLast.RemoveAt(i + 1);
                             }
                         }
@@ -728,7 +726,6 @@ namespace com.TORDATRA.CyroLio
                     }
                     catch (Exception Ex)
                     {
-                        string str = Ex.Message;
                         alSTLPrev = new ArrayList(alSTL);
                         Program.ExceptionLogging(Ex);
                     }
@@ -821,7 +818,6 @@ namespace com.TORDATRA.CyroLio
                     }
                     catch (Exception Ex)
                     {
-                        string str = Ex.Message;
                         alSTLPrev = new ArrayList(alSTL);
                         Program.ExceptionLogging(Ex);
                     }
@@ -919,7 +915,6 @@ namespace com.TORDATRA.CyroLio
                     }
                     catch (Exception Ex)
                     {
-                        string str = Ex.Message;
                         // On error the list sorted by the last counter above is used.
                         alSTLLastSort = new ArrayList(alSTLLast);
                         Program.ExceptionLogging(Ex);
@@ -1317,7 +1312,6 @@ namespace com.TORDATRA.CyroLio
             }
             catch (Exception Ex)
             {
-                string str = Ex.Message;
                 OnlyOneDummyModel(strSTLInputFile);
                 Program.ExceptionLogging(Ex);
             }
@@ -1364,7 +1358,7 @@ namespace com.TORDATRA.CyroLio
                     if (actModelElement.NameMasterSTL == "" && actModelElement.NameSubSTL.Length == 0)
                     {
                         if (KompletteSTL != null)
-                            MofifyMasterSTL(actModelElement.GetModelID(), KompletteSTL);
+                            ModifyMasterSTL(actModelElement.GetModelID(), KompletteSTL);
                         if (STLs != null)
                             actModelElement.NameSubSTL = STLs;
                         bZuweisungErfolgreich = true;
@@ -1395,7 +1389,7 @@ namespace com.TORDATRA.CyroLio
                     if (actModelElement.NameMasterSTL == "" && actModelElement.NameSubSTL.Length == 0)
                     {
                         if (KompletteSTL != null)
-                            MofifyMasterSTL(actModelElement.GetModelID(), KompletteSTL);
+                            ModifyMasterSTL(actModelElement.GetModelID(), KompletteSTL);
                         if (STLs != null)
                             actModelElement.NameSubSTL = STLs;
                         bZuweisungErfolgreich = true;
@@ -1486,7 +1480,6 @@ namespace com.TORDATRA.CyroLio
             }
             catch (Exception Ex)
             {
-                string str = Ex.Message;
                 Program.ExceptionLogging(Ex);
                 return false;
             }

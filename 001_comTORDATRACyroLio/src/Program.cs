@@ -91,7 +91,7 @@ namespace com.TORDATRA.CyroLio
                     continue;
                 if (!RunMerger(strModelElementID))
                     return;
-                DentContainer.MofifyMasterSTL(strModelElementID, MergerKompletteSTL);
+                DentContainer.ModifyMasterSTL(strModelElementID, MergerKompletteSTL);
             }
 
             for (int i = 0; i < DentContainer.ModelElements.Count; i++)

@@ -146,7 +146,6 @@ namespace com.TORDATRA.CyroLio
                     {
                         String strKompPath = Path.GetDirectoryName(SourceFileBox[0].Text);
                         String strKompName = Path.GetFileNameWithoutExtension(SourceFileBox[0].Text);
-                        strKompName = strKompName.Substring(0, strKompName.Length);
                         textBox10.Text = strKompPath + @"\";
                         textBox9.Text = strKompName + "_TORDATRAMerge.stl";
                         FileInfo fi = new FileInfo(textBox10.Text + textBox9.Text);
@@ -179,7 +178,6 @@ namespace com.TORDATRA.CyroLio
             if (SourceFileBox[0].Text != "")
             {
                 string strKompName = Path.GetFileNameWithoutExtension(SourceFileBox[0].Text);
-                strKompName = strKompName.Substring(0, strKompName.Length);
                 // Choosing the first source also proposes the output name, in the folder that
                 // SetSourceFile has just set.
                 textBox9.Text = strKompName + "_TORDATRAMerge.stl";
