@@ -88,12 +88,12 @@ namespace Tests
         }
 
         [Fact]
-        public void CustomCommand129StopsAndStartsTheWorker()
+        public void RestartCommandStopsAndStartsTheWorker()
         {
             Call("OnStart", new object[] { null });
             Thread first = Worker;
             Assert.True(Sent("c1.txt"));
-            Call("OnCustomCommand", 129);
+            Call("OnCustomCommand", com.TORDATRA.BrireRen.BrireRen.TT_STOP);
             Assert.False(first.IsAlive);
             Assert.NotSame(first, Worker);
             Assert.True(Sent("c2.txt"));
