@@ -1533,27 +1533,27 @@ namespace com.TORDATRA.CyroLio
                 return false;
             }
 
-            string[] exocadFiles1 = Directory.GetFiles(Path.GetDirectoryName(strNameExocadFile1), "*.constructionInfo");
-            string[] exocadFiles2 = Directory.GetFiles(Path.GetDirectoryName(strNameExocadFile1), "*.partialInfo");
-            string[] exocadFiles3 = Directory.GetFiles(Path.GetDirectoryName(strNameExocadFile1), "*.modelInfo");
-            if (exocadFiles1.Length > 1 || exocadFiles3.Length > 1 || FilesProject.Length > 1)
+            string[] constructionInfoFiles = Directory.GetFiles(Path.GetDirectoryName(strNameExocadFile1), "*.constructionInfo");
+            string[] partialInfoFiles = Directory.GetFiles(Path.GetDirectoryName(strNameExocadFile1), "*.partialInfo");
+            string[] modelInfoFiles = Directory.GetFiles(Path.GetDirectoryName(strNameExocadFile1), "*.modelInfo");
+            if (constructionInfoFiles.Length > 1 || modelInfoFiles.Length > 1 || FilesProject.Length > 1)
             {
                 MessageBox.Show("More than 1 dentalProject file or more than 1 constructionInfo, modelInfo file in directory", "Error");
                 return false;
             }
 
-            if (exocadFiles2.Length > 2)
+            if (partialInfoFiles.Length > 2)
             {
                 MessageBox.Show("More than 2 partialInfo file in directory", "Error");
                 return false;
             }
 
-            if (exocadFiles1.Length == 1)
-                filesInfo.Add(exocadFiles1[0]);
-            if (exocadFiles2.Length == 1 || exocadFiles2.Length == 2)
-                filesInfo.AddRange(exocadFiles2);
-            if (exocadFiles3.Length == 1)
-                filesInfo.Add(exocadFiles3[0]);
+            if (constructionInfoFiles.Length == 1)
+                filesInfo.Add(constructionInfoFiles[0]);
+            if (partialInfoFiles.Length == 1 || partialInfoFiles.Length == 2)
+                filesInfo.AddRange(partialInfoFiles);
+            if (modelInfoFiles.Length == 1)
+                filesInfo.Add(modelInfoFiles[0]);
 
             bIsExocad = true;
 
@@ -1607,7 +1607,6 @@ namespace com.TORDATRA.CyroLio
                 int LowerPartial = 41;
                 foreach (XmlNode Node1 in XmlElemList)
                 {
-                    string NameExocadFModel1 = "";
                     string NameExocadMaterial1 = "";
                     string NameExocadSTLFile1 = "";
                     string NameExocadType1 = "";
@@ -1809,7 +1808,6 @@ namespace com.TORDATRA.CyroLio
             ns.AddNamespace("xs", @"http://www.w3.org/2001/XMLSchema");
             ns.AddNamespace("xsi", @"http://www.w3.org/2001/XMLSchema-instance");
 
-            var nodes = doc.ChildNodes;
             XmlNode elem = doc.DocumentElement;
             string TSVersion;
             if (elem.SelectSingleNode("//df:DentalManagerERPInterface", ns) != null)
@@ -1863,7 +1861,6 @@ namespace com.TORDATRA.CyroLio
                 ArrayList elems = new ArrayList();
                 foreach (XmlNode NodeSmall1 in Node1.ChildNodes)
                 {
-                   string temp;
                     switch (NodeSmall1.Name)
                     {
                         case "ModelElementIndex":
@@ -1920,7 +1917,6 @@ namespace com.TORDATRA.CyroLio
                                     if (CAMFile1.ToUpper().EndsWith("STL"))
                                     {
                                         MyModelFileName = Path.GetFileNameWithoutExtension(CAMFile1);
-                                        temp = Path.GetFileNameWithoutExtension(CAMFile1);
                                     }
                                 }
                             }
@@ -1935,7 +1931,6 @@ namespace com.TORDATRA.CyroLio
                                     if (NameSmall3.Attributes[0].Value == "TORDATRA_JobID")
                                     {
                                         MyModelFileName = NameSmall3.Attributes[1].Value;
-                                        temp = NameSmall3.Attributes[1].Value;
                                     }
                                 }
                             }
