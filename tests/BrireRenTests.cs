@@ -76,6 +76,9 @@ namespace Tests
             File.Move(Local("packed.bin.sks"), Server("packed.bin.sks"));
             File.Delete(Local("packed.bin"));
             File.WriteAllText(Server("packed.bin.sks.lock"), "1");
+            // A compressed file that does not inflate is not taken as received.
+            File.WriteAllBytes(Server("broken.bin.sks"), a);
+            File.WriteAllText(Server("broken.bin.sks.lock"), "1");
             BrireRenRun.WriteSettings("ftp", url, local, "<servermode>true</servermode>");
 
             bool ok;
@@ -88,6 +91,7 @@ namespace Tests
             Assert.False(File.Exists(Local("order.bin.lock")));
             Assert.True(File.Exists(Server("unlocked.txt")));
             Assert.False(File.Exists(Local("unlocked.txt")));
+            Assert.True(File.Exists(Server("broken.bin.sks")));
         }
 
         [Fact]

@@ -62,6 +62,10 @@ namespace Tests
                 File.Delete(Local("order.bin"));
                 File.Move(Local("order.bin.sks"), Server("order.bin.sks"));
                 name = "order.bin.sks";
+                // A compressed file that does not inflate leaves the local copy as it was.
+                File.WriteAllBytes(Server("broken.bin.sks"), a);
+                File.WriteAllText(Server("broken.bin.sks.lock"), "1");
+                File.WriteAllText(Local("broken.bin"), "older copy");
             }
             else
                 File.WriteAllBytes(Server(name), a);
@@ -76,6 +80,11 @@ namespace Tests
             Assert.Equal(a, File.ReadAllBytes(Local("order.bin")));
             Assert.False(File.Exists(Server(name)));
             Assert.True(File.Exists(Server("open.txt")));
+            if (compress)
+            {
+                Assert.Equal("older copy", File.ReadAllText(Local("broken.bin")));
+                Assert.True(File.Exists(Server("broken.bin.sks")));
+            }
         }
 
         [Fact]

@@ -226,9 +226,10 @@ namespace com.TORDATRA.BrireRen
                                     i++;
                                 }
                             }
+                            // As in compress mode, the input is opened first.
+                            FileStream inputStream = new FileStream(theFile, FileMode.Open);
                             FileStream fileStream = new FileStream(theNewFile, FileMode.Create);
                             ZOutputStream zipStream = new ZOutputStream(fileStream);	// decoding stream
-                            FileStream inputStream = new FileStream(theFile, FileMode.Open);
                             try
                             {
                                 WorkerClass.CopyStream(inputStream, zipStream);

@@ -769,13 +769,21 @@ namespace com.TORDATRA.BrireRen
 					receiveStream.Close();
 					writeStream.Close();
 
-					if (file.Exists)
+					// A failed copy leaves the old local file as it was.
+					if (bResult == false)
 					{
-						// The old local file is removed only now, because File.Move below throws
-						// when the target exists.
-						File.Delete( file.LocalName);
+						File.Delete( sLocalName);
 					}
-					File.Move( sLocalName, file.LocalName);
+					else
+					{
+						if (file.Exists)
+						{
+							// The old local file is removed only now, because File.Move below throws
+							// when the target exists.
+							File.Delete( file.LocalName);
+						}
+						File.Move( sLocalName, file.LocalName);
+					}
 				}
 				catch(Exception e)
 				{

@@ -33,12 +33,16 @@ namespace com.TORDATRA.BrireRen
         public static bool CopyStream( Stream input, Stream output)
         {
             int bsize = buffsize;
-            while (bsize <= 256 * 1024)
+            // A copy is tried again with a bigger buffer only while nothing has been read, since
+            // a read part of the input cannot be read again.
+            bool bConsumed = false;
+            while (bsize <= 256 * 1024 && bConsumed == false)
             {
                 try
                 {
                     byte[] buffer = new byte[bsize];
                     int read = input.Read(buffer, 0, bsize);
+                    bConsumed = read > 0;
                     while (read > 0)
                     {
                         output.Write(buffer, 0, read);
@@ -539,21 +543,25 @@ namespace com.TORDATRA.BrireRen
                                         {
                                             String zipFileName3Ox = directory + @"\" + file3oxNameWithoutExtension + ".zip";
                                             FileStream zipFileStream3Ox = new FileStream(zipFileName3Ox, FileMode.Create);
-                                            ZipOutputStream zipStream3Ox = new ZipOutputStream(zipFileStream3Ox);
-                                            foreach (String extractedFile3OxName in extractedFiles3OxNames)
+                                            // The streams are closed also when a file cannot be read.
+                                            using (ZipOutputStream zipStream3Ox = new ZipOutputStream(zipFileStream3Ox))
                                             {
-                                                zipStream3Ox.PutNextEntry(new ZipEntry(Path.GetFileName(extractedFile3OxName)));
-                                                byte[] buffer = new byte[1024];
-                                                FileStream fileStream = new FileStream(extractedFile3OxName, FileMode.Open);
-                                                int readLocal;
-                                                while ((readLocal = fileStream.Read(buffer, 0, buffer.Length)) > 0)
+                                                foreach (String extractedFile3OxName in extractedFiles3OxNames)
                                                 {
-                                                    zipStream3Ox.Write(buffer, 0, readLocal);
+                                                    zipStream3Ox.PutNextEntry(new ZipEntry(Path.GetFileName(extractedFile3OxName)));
+                                                    byte[] buffer = new byte[1024];
+                                                    using (FileStream fileStream = new FileStream(extractedFile3OxName, FileMode.Open))
+                                                    {
+                                                        int readLocal;
+                                                        while ((readLocal = fileStream.Read(buffer, 0, buffer.Length)) > 0)
+                                                        {
+                                                            zipStream3Ox.Write(buffer, 0, readLocal);
+                                                        }
+                                                    }
                                                 }
-                                                fileStream.Close();
+                                                zipStream3Ox.Finish();
+                                                zipStream3Ox.Close();
                                             }
-                                            zipStream3Ox.Finish();
-                                            zipStream3Ox.Close();
                                             Directory.Delete(directory + @"\" + file3oxNameWithoutExtension, true);
                                         }
                                         catch (Exception ex)
@@ -729,21 +737,25 @@ namespace com.TORDATRA.BrireRen
                                                     {
                                                         String zipfilename = Path.GetDirectoryName(subfilenamesfordirectory[0]) + ".zip";
                                                         FileStream zipfilestream = new FileStream(zipfilename, FileMode.Create);
-                                                        ZipOutputStream zipstream = new ZipOutputStream(zipfilestream);
-                                                        foreach (String subfilenamefordirectory in subfilenamesfordirectory)
+                                                        // The streams are closed also when a file cannot be read.
+                                                        using (ZipOutputStream zipstream = new ZipOutputStream(zipfilestream))
                                                         {
-                                                            zipstream.PutNextEntry(new ZipEntry(Path.GetFileName(subfilenamefordirectory)));
-                                                            byte[] buffer = new byte[1024];
-                                                            FileStream subfilestream = new FileStream(subfilenamefordirectory, FileMode.Open);
-                                                            int read;
-                                                            while ((read = subfilestream.Read(buffer, 0, buffer.Length)) > 0)
+                                                            foreach (String subfilenamefordirectory in subfilenamesfordirectory)
                                                             {
-                                                                zipstream.Write(buffer, 0, read);
+                                                                zipstream.PutNextEntry(new ZipEntry(Path.GetFileName(subfilenamefordirectory)));
+                                                                byte[] buffer = new byte[1024];
+                                                                using (FileStream subfilestream = new FileStream(subfilenamefordirectory, FileMode.Open))
+                                                                {
+                                                                    int read;
+                                                                    while ((read = subfilestream.Read(buffer, 0, buffer.Length)) > 0)
+                                                                    {
+                                                                        zipstream.Write(buffer, 0, read);
+                                                                    }
+                                                                }
                                                             }
-                                                            subfilestream.Close();
+                                                            zipstream.Finish();
+                                                            zipstream.Close();
                                                         }
-                                                        zipstream.Finish();
-                                                        zipstream.Close();
                                                         Directory.Delete(subdirname, true);
                                                     }
                                                     catch (Exception ex)

@@ -345,7 +345,8 @@ namespace com.TORDATRA.BrireRen
                     m_FTPC.Command("NOOP",200); // FTP noop command to keep connection open
                 }
                 // A compressed file arrives as its zlib stream under the server name and is
-                // inflated into the local name.
+                // inflated into the local name. A failed inflation leaves no local file, so the
+                // download fails.
                 string sCompressed = Path.Combine(m_FTPC.LocalFolder, file.ServerName);
                 long lReceived = -1;
                 if (file.Compress && File.Exists(sCompressed))
@@ -355,7 +356,8 @@ namespace com.TORDATRA.BrireRen
                     {
                         using (FileStream input = File.OpenRead(sCompressed))
                         using (ZOutputStream unzip = new ZOutputStream(File.Create(file.LocalName)))
-                            WorkerClass.CopyStream(input, unzip);
+                            if (!WorkerClass.CopyStream(input, unzip))
+                                throw new InvalidDataException("decompression failed.");
                     }
                     catch (Exception ex)
                     {
