@@ -104,12 +104,18 @@ namespace com.TORDATRA.CyroLio
                 Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\3Shape\\DentalUpgrade");
 
                 if (key != null)
+                {
                     Confdir = (string)key.GetValue("DentalControlPanelDir");
+                    key.Close();
+                }
                 else
                 {
                     key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\3Shape\\DentalUpgrade", false);
                     if (key != null)
+                    {
                         Confdir = (string)key.GetValue("DentalControlPanelDir");
+                        key.Close();
+                    }
                     else
                         return "";
                 }
