@@ -29,7 +29,7 @@ namespace com.TORDATRA.UninstallBrireRen
                 System.Windows.Forms.Application.EnableVisualStyles();
                 System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
 
-                string ProgramFilesX86FileTransfer = ProgramFilesx86() + "\\TORDATRA-Medical\\TORDATRA-Filetransfer\\de-DE"; //x86
+                string ProgramFilesX86FileTransfer_de = ProgramFilesx86() + "\\TORDATRA-Medical\\TORDATRA-Filetransfer\\de-DE"; //x86
                 string ProgramFilesX86FileTransfer_en = ProgramFilesx86() + "\\TORDATRA-Medical\\TORDATRA-Filetransfer\\en-GB"; //x86
                 string ProgramFilesX86FileTransfer_es = ProgramFilesx86() + "\\TORDATRA-Medical\\TORDATRA-Filetransfer\\es-ES"; //x86
                 string ProgramFilesX86FileTransfer_fr = ProgramFilesx86() + "\\TORDATRA-Medical\\TORDATRA-Filetransfer\\fr-FR"; //x86
@@ -84,7 +84,7 @@ namespace com.TORDATRA.UninstallBrireRen
 
                         {
                             //stop running uninstall-Services
-                            bool Is_tordatra_tmp_created = false;
+                            bool isTempPathCreated = false;
 
                             {
                                 if (oldFileTransferService.Status.ToString() == "Running")
@@ -110,7 +110,7 @@ namespace com.TORDATRA.UninstallBrireRen
                             // folder made by this run gets removed afterwards.
                             if (!Directory.Exists(TempPath))
                             {
-                                Is_tordatra_tmp_created = true;
+                                isTempPathCreated = true;
                                 Directory.CreateDirectory(TempPath);
                             }
 
@@ -152,7 +152,7 @@ namespace com.TORDATRA.UninstallBrireRen
                             {
                                 File.Delete(innoFileName);
                             }
-                            if (Is_tordatra_tmp_created)
+                            if (isTempPathCreated)
                             {
                                 // Directory.Delete without recursion needs an empty folder, which
                                 // holds once the script has been deleted above.
@@ -183,9 +183,9 @@ namespace com.TORDATRA.UninstallBrireRen
                         // five checks that follow find nothing when it succeeds.
                         Directory.Delete(ProgramFilesX86FileTransferTop, true);
                     }
-                    if (Directory.Exists(ProgramFilesX86FileTransfer))
+                    if (Directory.Exists(ProgramFilesX86FileTransfer_de))
                     {
-                        Directory.Delete(ProgramFilesX86FileTransfer, true);
+                        Directory.Delete(ProgramFilesX86FileTransfer_de, true);
                     }
                     if (Directory.Exists(ProgramFilesX86FileTransfer_en))
                     {
@@ -243,13 +243,13 @@ namespace com.TORDATRA.UninstallBrireRen
                         string gstrDataPathFiletransfer_fr = ProgramFilesx86() + "\\TORDATRA-Medical\\Data\\TORDATRA-Filetransfer\\fr-FR";
                         string gstrDataPathFiletransfer_it = ProgramFilesx86() + "\\TORDATRA-Medical\\Data\\TORDATRA-Filetransfer\\it-IT";
                         string gstrDataPathFiletransfer_configuration = ProgramFilesx86() + "\\TORDATRA-Medical\\Data\\TORDATRA-Filetransfer\\configuration";
-                        string gstrDataPathServer = ProgramFilesx86() + "\\TORDATRA-Medical\\Data\\";
+                        string gstrDataPathRoot = ProgramFilesx86() + "\\TORDATRA-Medical\\Data\\";
 
                         // These folders were just deleted above. They are recreated so the saved
                         // files have somewhere to go, and CreateDirectory does nothing for folders
                         // that already exist.
                         System.IO.Directory.CreateDirectory(ProgramFilesX86FileTransferTop);
-                        System.IO.Directory.CreateDirectory(ProgramFilesX86FileTransfer);
+                        System.IO.Directory.CreateDirectory(ProgramFilesX86FileTransfer_de);
                         System.IO.Directory.CreateDirectory(ProgramFilesX86FileTransfer_en);
                         System.IO.Directory.CreateDirectory(ProgramFilesX86FileTransfer_es);
                         System.IO.Directory.CreateDirectory(ProgramFilesX86FileTransfer_fr);
@@ -259,8 +259,8 @@ namespace com.TORDATRA.UninstallBrireRen
 
                         #region move data
                         //mind the Data
-                        string[] allTopFiles = Directory.GetFiles(gstrDataPath);
-                        foreach (string file in allTopFiles)
+                        allFiles = Directory.GetFiles(gstrDataPath);
+                        foreach (string file in allFiles)
                         {
                             // File.Move throws if a file of that name already exists. The targets
                             // are newly recreated above, so normally they are empty.
@@ -272,7 +272,7 @@ namespace com.TORDATRA.UninstallBrireRen
                         allFiles = Directory.GetFiles(gstrDataPathFiletransfer_de);
                         foreach (string file in allFiles)
                         {
-                            System.IO.File.Move(file, ProgramFilesX86FileTransfer + "\\" + System.IO.Path.GetFileName(file));
+                            System.IO.File.Move(file, ProgramFilesX86FileTransfer_de + "\\" + System.IO.Path.GetFileName(file));
                         }
                         allFiles = Directory.GetFiles(gstrDataPathFiletransfer_en);
                         foreach (string file in allFiles)
@@ -294,14 +294,14 @@ namespace com.TORDATRA.UninstallBrireRen
                         {
                             System.IO.File.Move(file, ProgramFilesX86FileTransfer_it + "\\" + System.IO.Path.GetFileName(file));
                         }
-                        string[] allFilesString = Directory.GetFiles(gstrDataPathFiletransfer_configuration);
-                        foreach (string file in allFilesString)
+                        allFiles = Directory.GetFiles(gstrDataPathFiletransfer_configuration);
+                        foreach (string file in allFiles)
                         {
                             System.IO.File.Move(file, ProgramFilesX86FileTransferConfig + "\\" + System.IO.Path.GetFileName(file));
                         }
                         // This deletes the whole Data folder, not just Data\TORDATRA-Filetransfer,
                         // and runs only after every move above has succeeded.
-                        Directory.Delete(gstrDataPathServer, true);
+                        Directory.Delete(gstrDataPathRoot, true);
 
                         #endregion move data
 
