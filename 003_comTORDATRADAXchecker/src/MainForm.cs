@@ -71,7 +71,7 @@ namespace com.TORDATRA.DAXchecker
                 {
                     Language = xLanguage.InnerText;
                 }
-            };
+            }
             // Writing back here makes the FileTransfer file exist, so later starts read it before
             // the FileGenerator fallback.
             SaveLanguage(Language);
@@ -81,7 +81,7 @@ namespace com.TORDATRA.DAXchecker
             Thread.CurrentThread.CurrentUICulture = ci;
             // GetString returns null for a key missing from both the chosen culture and the
             // neutral resources.
-            ResourceManager rm = new ResourceManager("com.TORDATRA.DAXchecker.Mainform", Assembly.GetExecutingAssembly());
+            ResourceManager rm = new ResourceManager("com.TORDATRA.DAXchecker.MainForm", Assembly.GetExecutingAssembly());
             this.Text = rm.GetString("Title", CultureInfo.CurrentUICulture);
 
             // get the Texts to show in local language
@@ -266,7 +266,7 @@ namespace com.TORDATRA.DAXchecker
            CultureInfo ci = new CultureInfo(Language);
 
             Thread.CurrentThread.CurrentUICulture = ci;
-            ResourceManager rm = new ResourceManager("com.TORDATRA.DAXchecker.Mainform", Assembly.GetExecutingAssembly());
+            ResourceManager rm = new ResourceManager("com.TORDATRA.DAXchecker.MainForm", Assembly.GetExecutingAssembly());
 			this.Text = rm.GetString("Title", CultureInfo.CurrentUICulture);
 
             // get the Texts to show in local language
