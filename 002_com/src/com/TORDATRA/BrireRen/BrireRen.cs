@@ -7,7 +7,6 @@ using System.Threading;
 using System.IO;
 using System.Xml;
 using System.Collections.Generic;
-using com.TORDATRA.BrireRen;
 using zlib;
 
 namespace com.TORDATRA.BrireRen
@@ -22,7 +21,6 @@ namespace com.TORDATRA.BrireRen
     {
         SERVICE_STATUS myServiceStatus;
         private System.ComponentModel.Container components = null;
-        static ManualResetEvent pause = new ManualResetEvent(false);
 
         private Thread m_WorkThread;
         [DllImport("ADVAPI32.DLL", EntryPoint = "SetServiceStatus")]

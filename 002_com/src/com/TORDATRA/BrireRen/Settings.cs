@@ -417,11 +417,11 @@ namespace com.TORDATRA.BrireRen
                                 string sServerMode = GetStringNode ( xmlnodeSendType, "servermode" );
                                 // These flags are true only for the exact lower-case text "true";
                                 // unlike the encrypted attribute, "True" counts as false.
-                                m_ServerConfiguration[i].IsTordatraService = (sServerMode == "true" ? true : false);
+                                m_ServerConfiguration[i].IsTordatraService = sServerMode == "true";
                                 string sUseSizeCheck  = GetStringNode ( xmlnodeSendType, "usesizecheck" );
-                                m_ServerConfiguration[i].UseDirectorySizeCheck = (sUseSizeCheck == "true" ? true : false);
+                                m_ServerConfiguration[i].UseDirectorySizeCheck = sUseSizeCheck == "true";
                                 string sUseCompression = GetStringNode ( xmlnodeSendType , "compress" );
-                                m_ServerConfiguration [ i ].UseCompression = (sUseCompression == "true" ? true : false);
+                                m_ServerConfiguration [ i ].UseCompression = sUseCompression == "true";
                                 // The result is true once at least one server block was found,
                                 // even if later blocks were missing.
                                 bReturn = true;
@@ -483,15 +483,12 @@ namespace com.TORDATRA.BrireRen
 
             doc.Load( sCustomizationPath );
         
-            XmlNodeList lists = doc.DocumentElement.SelectNodes("Object[@name='MainObject']/Object[@name='OrderDirectory']");
-            // Only the ManufacturingDataDirectory list is used; the one before is overwritten at
-            // once.
-            lists = doc.DocumentElement.SelectNodes("Object[@name='MainObject']/Object[@name='ManufacturingDataDirectory']");
+            XmlNodeList lists = doc.DocumentElement.SelectNodes("Object[@name='MainObject']/Object[@name='ManufacturingDataDirectory']");
             foreach ( XmlNode node in lists )
             {
                 // With several matches the last one wins; with none the fallback folder is
                 // returned.
-                sDent = node.FirstChild.Attributes["value"].Value.ToString();
+                sDent = node.FirstChild.Attributes["value"].Value;
             }
             return sDent;
         }

@@ -84,8 +84,7 @@ namespace com.TORDATRA.BrireRen
 
         public bool Disconnect ()
         {
-            bool bRet = true;
-            return bRet;
+            return true;
         }
 
         /// <summary>
@@ -114,13 +113,11 @@ namespace com.TORDATRA.BrireRen
 
         public bool Copy ( string sFrom , string sTo )
         {
-            bool bRet = false;
-            return bRet ;
+            return false;
         }
         public bool Move ( string sFrom , string sTo )
         {
-            bool bRet = false;
-            return bRet;
+            return false;
         }
 
         public bool Lock(ServerFileInfo file)

@@ -277,7 +277,7 @@ namespace com.TORDATRA.BrireRen
 			return null;
 		}
 
-		private bool ExpectedWebReponse( WebdavCommand command, HttpStatusCode status)
+		private bool ExpectedWebResponse( WebdavCommand command, HttpStatusCode status)
 		{
 			switch (status)
 			{
@@ -349,7 +349,7 @@ namespace com.TORDATRA.BrireRen
 				// line in front of it.
 				LastMethode = string.Format("Sending method '{0}' with a length of {2} bytes to uri '{1}'.", request.Method, request.RequestUri, request.ContentLength);
 				response = request.GetResponse() as HttpWebResponse;
-				if (ExpectedWebReponse( command, response.StatusCode))
+				if (ExpectedWebResponse( command, response.StatusCode))
 				{
 					bResult = true;
 					// A length of 0 means there is no body. An unknown length (-1) is still read.
@@ -432,9 +432,8 @@ namespace com.TORDATRA.BrireRen
 
 		public bool Disconnect()
 		{
-			bool result = true;
 			m_bIsConnected = false;
-			return result;
+			return true;
 		}
 
 		public bool SetServerSubDirectory( string sDirectory)

@@ -967,16 +967,16 @@ namespace com.TORDATRA.BrireRen
                                                output.Dispose();
                                         }
                                         int steps = 10;
-                                        FileInfo file1 = new FileInfo(file.LocalName);
-                                        FileInfo file2 = new FileInfo(fn);
-                                        while (steps > 0 && (File.Exists(fn) == false || (file2 == null || file1.Length != file2.Length)))
+                                        FileInfo receivedFile = new FileInfo(file.LocalName);
+                                        FileInfo targetFile = new FileInfo(fn);
+                                        while (steps > 0 && (File.Exists(fn) == false || (targetFile == null || receivedFile.Length != targetFile.Length)))
                                         {
                                             Thread.Sleep(1000);
-                                            file1 = new FileInfo(file.LocalName);
-                                            file2 = new FileInfo(fn);
+                                            receivedFile = new FileInfo(file.LocalName);
+                                            targetFile = new FileInfo(fn);
                                             steps--;
                                         }
-                                        if (File.Exists(fn) == true && file1.Length == file2.Length)
+                                        if (File.Exists(fn) == true && receivedFile.Length == targetFile.Length)
                                         {
                                             File.Delete(file.LocalName);
                                             FileStream outputDummy = new FileStream(fn + ".lock", System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.Read);
@@ -1085,7 +1085,6 @@ namespace com.TORDATRA.BrireRen
                     {
                         if (bRequestCanceled)
                         {
-                            settings = null;
                             settings = new Settings();
                             settings.Initialize();
                             bRequestCanceled = false;

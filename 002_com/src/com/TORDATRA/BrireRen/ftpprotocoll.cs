@@ -5,7 +5,6 @@ using System.Net.Sockets;
 using System.Threading;
 using System.IO;
 
-using com.TORDATRA.BrireRen;
 using zlib;
 
 namespace com.TORDATRA.BrireRen
@@ -151,9 +150,7 @@ namespace com.TORDATRA.BrireRen
             LastError = String.Empty;
 
             m_CurrentEvent.Reset();
-            bool bRes = false;
-
-            bRes = m_FTPC.Connect();
+            bool bRes = m_FTPC.Connect();
                 
             // The "starved" messages below mean the call was accepted but no event arrived within
             // g_iTimeout, or the event came with an error in LastError.
@@ -452,9 +449,7 @@ namespace com.TORDATRA.BrireRen
         {
             m_bIsInProgress = true;
             LastError = String.Empty;
-            bool bRes = false;
-
-            bRes = m_FTPC.Delete(file.ServerName);
+            bool bRes = m_FTPC.Delete(file.ServerName);
 
             m_bIsInProgress = false;
             return bRes;
@@ -476,7 +471,7 @@ namespace com.TORDATRA.BrireRen
         {
             // Passes a 421 reply to the error handler so it is logged and any waiting call wakes
             // up instead of running into the timeout.
-            if( e.Message.StartsWith( "421" ) ) // connection timed our due to inactivity
+            if( e.Message.StartsWith( "421" ) ) // connection timed out due to inactivity
                 this.m_FTPC_Error( sender, e );
         }
 
@@ -502,18 +497,18 @@ namespace com.TORDATRA.BrireRen
         {
             // the returned data is in m_FTPC.Files
             // convert them into our format
-            FTPCom.ServerFileData[] dirData = m_FTPC.Files.ToArray();
-            ArrayList sDirs = new ArrayList( dirData.Length );
+            FTPCom.ServerFileData[] fileData = m_FTPC.Files.ToArray();
+            ArrayList sFiles = new ArrayList( fileData.Length );
 
-            foreach( FTPCom.ServerFileData curDir in dirData )
+            foreach( FTPCom.ServerFileData curFile in fileData )
             {
-                ServerFileInfo sserverdata = ServerFileInfo.CreateFromServer(curDir.fileName, m_Settings.Directory.FullName );
-                sserverdata.Size = curDir.size;
+                ServerFileInfo sserverdata = ServerFileInfo.CreateFromServer(curFile.fileName, m_Settings.Directory.FullName );
+                sserverdata.Size = curFile.size;
 
-                sDirs.Add( sserverdata );
+                sFiles.Add( sserverdata );
             }
 
-            m_sFiles = sDirs.ToArray( typeof( ServerFileInfo ) ) as ServerFileInfo[];
+            m_sFiles = sFiles.ToArray( typeof( ServerFileInfo ) ) as ServerFileInfo[];
             
             m_CurrentEvent.Set();
         }
