@@ -72,13 +72,11 @@ namespace com.TORDATRA.CyroLio
 
         public string GetMoreMaterial(int iIndex)
         {
-            string strResult = "";
-
             if (MoreMaterials != null)
                 if (iIndex >= 0 && MoreMaterials.Count > iIndex)
                     return (string)MoreMaterials[iIndex];
 
-            return strResult;
+            return "";
         }
 
         public void RemoveMoreMaterial(string strMaterialName)

@@ -155,12 +155,12 @@ namespace com.TORDATRA.CyroLio
             // If the node occurs several times, the last occurrence wins.
             foreach (XmlNode node1 in xmldoc1.DocumentElement.SelectNodes("Object[@name='MainObject']/Object[@name='OrderDirectory']"))
             {
-                OrderDirectory = node1.FirstChild.Attributes["value"].Value.ToString();
+                OrderDirectory = node1.FirstChild.Attributes["value"].Value;
             }
 
             foreach (XmlNode node1 in xmldoc1.DocumentElement.SelectNodes("Object[@name='MainObject']/Object[@name='ManufacturingDataDirectory']"))
             {
-                ManufacturingDataDirectory = node1.FirstChild.Attributes["value"].Value.ToString();
+                ManufacturingDataDirectory = node1.FirstChild.Attributes["value"].Value;
             }
 
             // Returns the order directory read from the control panel file, or "" when any step
@@ -370,16 +370,16 @@ namespace com.TORDATRA.CyroLio
                 {
                     foreach (XmlNode node in node1)
                     {
-                        switch (node.Attributes["name"].Value.ToString())
+                        switch (node.Attributes["name"].Value)
                         {
                             case "Patient_LastName":
-                                strPatientLastName = node.Attributes["value"].Value.ToString();
+                                strPatientLastName = node.Attributes["value"].Value;
                                 break;
                             case "OrderComments":
-                                strOrderComments = node.Attributes["value"].Value.ToString();
+                                strOrderComments = node.Attributes["value"].Value;
                                 break;
                             case "IntOrderID":
-                                tmpIntOrderID = node.Attributes["value"].Value.ToString();
+                                tmpIntOrderID = node.Attributes["value"].Value;
                                 break;
                         }
                     }
@@ -394,20 +394,20 @@ namespace com.TORDATRA.CyroLio
                     string ModelElementID = "", MaterialID = "", DCMFilename = "", CacheColor = "";
                     foreach (XmlNode node in node1)
                     {
-                        switch (node.Attributes["name"].Value.ToString())
+                        switch (node.Attributes["name"].Value)
                         {
                             case "ModelElementID":
-                                ModelElementID = node.Attributes["value"].Value.ToString();
+                                ModelElementID = node.Attributes["value"].Value;
                                 break;
                             case "MaterialID":
-                                MaterialID = node.Attributes["value"].Value.ToString();
+                                MaterialID = node.Attributes["value"].Value;
                                 break;
                             case "ModelFilename":
-                                DCMFilename = node.Attributes["value"].Value.ToString();
+                                DCMFilename = node.Attributes["value"].Value;
                                 DCMFilename = Path.GetFileNameWithoutExtension(DCMFilename);
                                 break;
                             case "CacheColor":
-                                CacheColor = node.Attributes["value"].Value.ToString();
+                                CacheColor = node.Attributes["value"].Value;
                                 break;
                         }
                     }
@@ -432,20 +432,20 @@ namespace com.TORDATRA.CyroLio
                     string ToothElementTypeID = "", ToothNumber = "", AbutmentKitID = "", ModelElementID = "";
                     foreach (XmlNode node in node1)
                     {
-                        switch (node.Attributes["name"].Value.ToString())
+                        switch (node.Attributes["name"].Value)
                         {
                             case "ModelElementID":
-                                ModelElementID = node.Attributes["value"].Value.ToString();
+                                ModelElementID = node.Attributes["value"].Value;
                                 break;
                             case "ToothElementTypeID":
                             case "toothElementTypeID":
-                                ToothElementTypeID = node.Attributes["value"].Value.ToString();
+                                ToothElementTypeID = node.Attributes["value"].Value;
                                 break;
                             case "ToothNumber":
-                                ToothNumber = node.Attributes["value"].Value.ToString();
+                                ToothNumber = node.Attributes["value"].Value;
                                 break;
                             case "AbutmentKitID":
-                                AbutmentKitID = node.Attributes["value"].Value.ToString();
+                                AbutmentKitID = node.Attributes["value"].Value;
                                 break;
                         }
                     }
@@ -483,7 +483,7 @@ namespace com.TORDATRA.CyroLio
                                     {
                                         if (node.Attributes.Count > 0)
                                         {
-                                            string numFacets = node.Attributes["facet_count"].Value.ToString();
+                                            string numFacets = node.Attributes["facet_count"].Value;
                                             if (numFacets != null && numFacets.Length > 0)
                                                 ModifyNumFacets(actModelElement.GetModelID(), Convert.ToInt32(numFacets), atr);
                                         }
@@ -524,24 +524,22 @@ namespace com.TORDATRA.CyroLio
         /// </summary>
         public string[] GetModelSubSTLs(string strModelElementID)
         {
-            string[] strGetSubSTLs = new string[0];
             foreach (ModelElement actModelElement in ModelElements)
             {
                 if (actModelElement.GetModelID() == strModelElementID)
                     return actModelElement.NameSubSTL;
             }
-            return strGetSubSTLs;
+            return new string[0];
         }
 
         public string GetModelMasterSTL(string strModelElementID)
         {
-            string strGetMasterSTL = "";
             foreach (ModelElement actModelElement in ModelElements)
             {
                 if (actModelElement.GetModelID() == strModelElementID)
                     return actModelElement.NameMasterSTL;
             }
-            return strGetMasterSTL;
+            return "";
         }
 
         /// <summary>
@@ -630,7 +628,7 @@ namespace com.TORDATRA.CyroLio
 
                 ArrayList alSTL = new ArrayList();
                 for (int i = 0; i < files.Length; i++)
-                    if (!files[i].ToString().ToUpper().Contains("TORDATRAMERGE"))
+                    if (!files[i].ToUpper().Contains("TORDATRAMERGE"))
                         alSTL.Add(Path.GetFileNameWithoutExtension(files[i]));
 
                 bool bToothNumberInName = false;
@@ -1441,17 +1439,17 @@ namespace com.TORDATRA.CyroLio
                             // An Object child starts a new list section; its name decides which
                             // list the following value nodes go to.
                             if (node2.Name == "Object")
-                                strAttributName = node2.Attributes["name"].Value.ToString();
-                            switch (node2.Attributes["name"].Value.ToString())
+                                strAttributName = node2.Attributes["name"].Value;
+                            switch (node2.Attributes["name"].Value)
                             {
                                 case "Merge_Description":
-                                    strMergeDescription = node2.Attributes["value"].Value.ToString();
+                                    strMergeDescription = node2.Attributes["value"].Value;
                                     break;
                                 case "Version":
-                                    string strVersion = node2.Attributes["value"].Value.ToString();
+                                    string strVersion = node2.Attributes["value"].Value;
                                     break;
                                 case "PosCounter":
-                                    int.TryParse(node2.Attributes["value"].Value.ToString(), out iPosCounter);
+                                    int.TryParse(node2.Attributes["value"].Value, out iPosCounter);
                                     break;
                             }
 
@@ -1464,13 +1462,13 @@ namespace com.TORDATRA.CyroLio
                                         switch (strAttributName)
                                         {
                                             case "ExistList":
-                                                alExist.Add(node5.Attributes["value"].Value.ToString());
+                                                alExist.Add(node5.Attributes["value"].Value);
                                                 break;
                                             case "ValidList":
-                                                alValid.Add(node5.Attributes["value"].Value.ToString());
+                                                alValid.Add(node5.Attributes["value"].Value);
                                                 break;
                                             case "InValidList":
-                                                alInValid.Add(node5.Attributes["value"].Value.ToString());
+                                                alInValid.Add(node5.Attributes["value"].Value);
                                                 break;
                                         }
                                     }
@@ -2249,21 +2247,20 @@ namespace com.TORDATRA.CyroLio
             if (UNN < 0 || UNN > 99)
                 return 0;
 
-            int i = Convert.ToInt32(UNN);
             int iFDI = 0;
 
-            if (i > 0 && i < 9)
-                iFDI = 19 - i;
-            if (i > 8 && i < 17)
-                iFDI = 12 + i;
-            if (i > 16 && i < 25)
-                iFDI = 55 - i;
-            if (i > 24 && i < 33)
-                iFDI = 16 + i;
+            if (UNN > 0 && UNN < 9)
+                iFDI = 19 - UNN;
+            if (UNN > 8 && UNN < 17)
+                iFDI = 12 + UNN;
+            if (UNN > 16 && UNN < 25)
+                iFDI = 55 - UNN;
+            if (UNN > 24 && UNN < 33)
+                iFDI = 16 + UNN;
             // Values of 33 and above fall outside the 32 permanent teeth and are shifted by the
             // same +16 as the last quadrant, so 33 gives 49 and 99 gives 115.
-            if (i > 32)
-                iFDI = 16 + i;
+            if (UNN > 32)
+                iFDI = 16 + UNN;
 
             if (iFDI > 0)
                 return iFDI;
