@@ -174,7 +174,7 @@ namespace com.TORDATRA.CyroLio
             {
                 // Upper bound for the shortest STL name seen. In the fallback branch the stem is
                 // cut to this length, so it never runs past the shortest sibling name.
-                int iMinSTlLength = 200;
+                int iMinSTLLength = 200;
 
                 string strSTLPath = Path.GetDirectoryName(strSTLFileName);
 
@@ -189,8 +189,8 @@ namespace com.TORDATRA.CyroLio
                     // neither take part in grouping nor shorten the minimum name length.
                     if (stllength < 3 || Path.GetFileNameWithoutExtension((string)alSTL[i]).ToUpper().Contains("TORDATRAMERGE"))
                         alSTL.RemoveAt(i--);
-                    else if (stllength < iMinSTlLength)
-                        iMinSTlLength = stllength;
+                    else if (stllength < iMinSTLLength)
+                        iMinSTLLength = stllength;
                 }
 
                 // The stem is reset here, after the folder listing that used the previous value.
@@ -285,8 +285,8 @@ namespace com.TORDATRA.CyroLio
                     {
                         bNoValidSTLName = false;
 
-                        if (strWortStamm.Length > iMinSTlLength)
-                            strWortStamm = strWortStamm.Substring(0, iMinSTlLength);
+                        if (strWortStamm.Length > iMinSTLLength)
+                            strWortStamm = strWortStamm.Substring(0, iMinSTLLength);
 
                         numbers = "0123456789";
                         int iCounter = strWortStamm.Length - 1;
